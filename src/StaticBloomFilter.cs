@@ -1,0 +1,25 @@
+namespace Belrabex.Utilities
+{
+    /// <summary>
+    /// Every Test returns the fixed constructor result, whatever string is passed.
+    /// </summary>
+    public class StaticBloomFilter : IBloomFilter<string>
+    {
+        readonly bool _value1;
+
+        public StaticBloomFilter(bool value)
+        {
+            _value1 = value;
+        }
+
+        public bool Test(string val)
+        {
+            return _value1;
+        }
+
+        public override string ToString()
+        {
+            return string.Format("StaticBloomFilter: {0}", _value1);
+        }
+    }
+}

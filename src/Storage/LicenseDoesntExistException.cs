@@ -1,0 +1,10 @@
+using System;
+
+namespace Belrabex.Utilities.Storage
+{
+    public class LicenseDoesntExistException : Exception
+    {
+        public LicenseDoesntExistException() : base() { }
+    }
+
+}
