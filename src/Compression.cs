@@ -90,21 +90,21 @@ namespace Belrabex.Utilities
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void Ziptraces()
 		{
-			var fp = Path.Combine(CommonAlvelioData.AlvelioCommonDataDirectory, "Traceweb.zip");
+			var fp = Path.Combine(CommonHeimdalData.HeimdalCommonDataDirectory, "Traceweb.zip");
 
 			// Any earlier archive is removed first, so the new one never holds stale entries.
 			if (File.Exists(fp))
 			{
 			    File.Delete(fp);
 			}
-			var dir = CommonAlvelioData.TraceDirectory;
+			var dir = CommonHeimdalData.TraceDirectory;
 
 			try
 			{
 				var startInfo = new ProcessStartInfo
 					{
 						FileName = "BelrabexCp",
-						Arguments = string.Format("{0} \"{1}\"", "LOGCLOSE", CommonAlvelioData.TraceDirectory),
+						Arguments = string.Format("{0} \"{1}\"", "LOGCLOSE", CommonHeimdalData.TraceDirectory),
 					UseShellExecute = false,
 					CreateNoWindow = true
 					};
@@ -117,7 +117,7 @@ namespace Belrabex.Utilities
 						Thread.Sleep(10);
 					}
 				}
-				Logger.DebugFormat("{0} in {1} has closed.", "Archive traces", CommonAlvelioData.TraceDirectory);
+				Logger.DebugFormat("{0} in {1} has closed.", "Archive traces", CommonHeimdalData.TraceDirectory);
 			}
 			catch (Exception ex)
 			{
@@ -146,7 +146,7 @@ namespace Belrabex.Utilities
 				// webtrace.log is deleted whether or not the archive was saved.
 				try
 				{
-					File.Delete(Path.Combine(CommonAlvelioData.TraceDirectory, "webtrace.log"));
+					File.Delete(Path.Combine(CommonHeimdalData.TraceDirectory, "webtrace.log"));
 				}
 				catch (Exception ex)
 				{

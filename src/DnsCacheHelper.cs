@@ -36,7 +36,7 @@ namespace Belrabex.Utilities
             }
 
            stopWatch.Stop();
-           Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonAlvelioData.Registry.TimingDebugKey, () => Log.DebugFormat("Timing of DnsFlushResolverCache was {0}", stopWatch.Elapsed));
+           Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonHeimdalData.Registry.TimingDebugKey, () => Log.DebugFormat("Timing of DnsFlushResolverCache was {0}", stopWatch.Elapsed));
 
             stopWatch = Stopwatch.StartNew();
             try
@@ -59,7 +59,7 @@ namespace Belrabex.Utilities
             }
 
             stopWatch.Stop();
-            Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonAlvelioData.Registry.TimingDebugKey, () => Log.DebugFormat("Timing of ipconfig /flushdns {0}", stopWatch.Elapsed));
+            Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonHeimdalData.Registry.TimingDebugKey, () => Log.DebugFormat("Timing of ipconfig /flushdns {0}", stopWatch.Elapsed));
 
 
             if (forceDnscacheClientRestart)
@@ -85,7 +85,7 @@ namespace Belrabex.Utilities
                 var didRestart = false;
                 Configuration.DebugFlags.DebugFlagsCtrl.TimeIt(() =>
                 {
-                    if (!CanDoDnsLookup(CommonAlvelioData.SecDNS.TestDnsHostname))
+                    if (!CanDoDnsLookup(CommonHeimdalData.SecDNS.TestDnsHostname))
                     {
                         didRestart = true;
                         RestartDnsCashClient();
@@ -97,7 +97,7 @@ namespace Belrabex.Utilities
 
         private static void RestartDnsCashClient()
         {
-            RestartDnsCashClientWithWaitPerTry(CommonAlvelioData.SecDNS.RestartDnsCacheMaxWaitTime, CommonAlvelioData.SecDNS.DnsClientRestartCount);
+            RestartDnsCashClientWithWaitPerTry(CommonHeimdalData.SecDNS.RestartDnsCacheMaxWaitTime, CommonHeimdalData.SecDNS.DnsClientRestartCount);
         }
 
         private static void RestartDnsCashClient(TimeSpan totalMaxWaitTime, int restartCount = 1)
@@ -165,7 +165,7 @@ namespace Belrabex.Utilities
                                 service.Start();
                                 // This wait uses the configured maximum rather than maxWaitPerTry,
                                 // so a caller's budget does not bound it.
-                                service.WaitForStatus(ServiceControllerStatus.Running, CommonAlvelioData.SecDNS.RestartDnsCacheMaxWaitTime);
+                                service.WaitForStatus(ServiceControllerStatus.Running, CommonHeimdalData.SecDNS.RestartDnsCacheMaxWaitTime);
                                 Log.DebugFormat("DnsCashClient was successfully starting");
                                 break;
                             }
@@ -200,7 +200,7 @@ namespace Belrabex.Utilities
             finally
             {
                 stopWatch.Stop();
-                Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonAlvelioData.Registry.TimingDebugKey, () => Log.DebugFormat("Timing of RestartDnsCashClient call was {0}", stopWatch.Elapsed));
+                Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonHeimdalData.Registry.TimingDebugKey, () => Log.DebugFormat("Timing of RestartDnsCashClient call was {0}", stopWatch.Elapsed));
             }
         }
 
@@ -208,7 +208,7 @@ namespace Belrabex.Utilities
         [SuppressMessage("ReSharper", "EmptyGeneralCatchClause", Justification = "Want to catch all exceptions")]
         public static bool CanDoDnsLookup(string testDomain = null)
         {
-            return CanDoDnsLookup(CommonAlvelioData.SecDNS.TestLookupTimeout, testDomain);
+            return CanDoDnsLookup(CommonHeimdalData.SecDNS.TestLookupTimeout, testDomain);
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace Belrabex.Utilities
             if (testDomain == null)
             {
                 // A null name falls back to the configured test host.
-                testDomain = CommonAlvelioData.SecDNS.TestDnsHostname;
+                testDomain = CommonHeimdalData.SecDNS.TestDnsHostname;
             }
 
             try
@@ -229,18 +229,18 @@ namespace Belrabex.Utilities
                 if (asyncResult.AsyncWaitHandle.WaitOne(timeOut, false))
                 {
                     var res = Dns.EndGetHostAddresses(asyncResult);
-                    Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonAlvelioData.Registry.ClientDnsResolveDebugFlag, () => Log.DebugFormat("Resolved {0} to {1} for timeout {2}", testDomain, string.Join<IPAddress>(", ", res), timeOut));
+                    Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonHeimdalData.Registry.ClientDnsResolveDebugFlag, () => Log.DebugFormat("Resolved {0} to {1} for timeout {2}", testDomain, string.Join<IPAddress>(", ", res), timeOut));
                     // An empty address list counts as a failed lookup, the same as a timeout or an
                     // exception.
                     return res.Length > 0;
                 }
 
-                Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonAlvelioData.Registry.ClientDnsResolveDebugFlag, () => Log.DebugFormat("Lookup of {0} timed out after {1}", testDomain, timeOut));
+                Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonHeimdalData.Registry.ClientDnsResolveDebugFlag, () => Log.DebugFormat("Lookup of {0} timed out after {1}", testDomain, timeOut));
                 return false;
             }
             catch (Exception)
             {
-                Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonAlvelioData.Registry.ClientDnsResolveDebugFlag, () => Log.DebugFormat("Could not resolve {0} for timeout {1}", testDomain, timeOut));
+                Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonHeimdalData.Registry.ClientDnsResolveDebugFlag, () => Log.DebugFormat("Could not resolve {0} for timeout {1}", testDomain, timeOut));
                 return false;
             }
         }

@@ -132,11 +132,11 @@ namespace Belrabex.Utilities
 			// Any DNS lookup runs on a separate task, so the request is returned without waiting
 			// for it.
 			url.DebugDnsInfo();
-			DebugFlagsCtrl.AssumeSet(CommonAlvelioData.Registry.DumpUrlsDebugFlag, // Primitive profiling/tracing
+			DebugFlagsCtrl.AssumeSet(CommonHeimdalData.Registry.DumpUrlsDebugFlag, // Primitive profiling/tracing
 				() => log.DebugFormat(@"Sending {0} -> {1}, Web proxy {2}",
 					url,
 					vr.UserAgent,
-					vr.Proxy.GetProxy(new Uri(@"http://" + CommonAlvelioData.SecDNS.TestDnsHostname))
+					vr.Proxy.GetProxy(new Uri(@"http://" + CommonHeimdalData.SecDNS.TestDnsHostname))
 				));
 
 			return vr;
@@ -162,7 +162,7 @@ namespace Belrabex.Utilities
 		{
 			// Debug output mainly
 			DebugFlagsCtrl.AssumeSet
-				(CommonAlvelioData.Registry.ClientDnsResolveDebugFlag,
+				(CommonHeimdalData.Registry.ClientDnsResolveDebugFlag,
 				() => Task.Factory.StartNew(() =>
 				{
 					{
@@ -176,7 +176,7 @@ namespace Belrabex.Utilities
 							IPHostEntry ipDns = Dns.GetHostEntry(uri.DnsSafeHost);
 							log.DebugFormat(
 								@"Resolving proxy and server hostnames {0}, {1}, {2}", url,
-								uri.DnsSafeHost, @"Addresses: " + String.Join(@", ", ipDns.AddressList) +
+								uri.DnsSafeHost, @"Addresses: " + String.Join<IPAddress>(@", ", ipDns.AddressList) +
 								               @"Aliases: " + String.Join(@", ", ipDns.Aliases));
 						}
 						catch (Exception ex)

@@ -16,7 +16,7 @@ namespace Belrabex.Utilities
 		/// <summary>
 		/// The directory is resolved once, when the type initializes.
 		/// </summary>
-		private static readonly DirectoryInfo Dir = new DirectoryInfo(CommonAlvelioData.TraceDirectory);
+		private static readonly DirectoryInfo Dir = new DirectoryInfo(CommonHeimdalData.TraceDirectory);
 
 		public static void SetupForConsole()
 		{
@@ -118,11 +118,11 @@ namespace Belrabex.Utilities
 					// its own file.
 					if (fileAppender.Name.Equals(@"DebugLogger"))
 					{
-						fileAppender.File = Path.Combine(CommonAlvelioData.TraceDirectory, @"debugging_" + logfilePath);
+						fileAppender.File = Path.Combine(CommonHeimdalData.TraceDirectory, @"debugging_" + logfilePath);
 					}
 					else
 					{
-						fileAppender.File = Path.Combine(CommonAlvelioData.TraceDirectory, logfilePath);
+						fileAppender.File = Path.Combine(CommonHeimdalData.TraceDirectory, logfilePath);
 					}
 
 					if (console)

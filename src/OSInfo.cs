@@ -92,7 +92,7 @@ namespace Belrabex.Utilities
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
             // Bounds the WMI call by a timeout so a slow WMI service cannot block the caller
             // indefinitely.
-            searcher.Options.Timeout = CommonAlvelioData.WmiConnectTimeout;
+            searcher.Options.Timeout = CommonHeimdalData.WmiConnectTimeout;
 
             // An empty name and an arch of 0 mean "not found". After the query, these values
             // trigger the environment fallbacks.

@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using Belrabex.Utilities.Configuration;
-using Belrabex.Utilities.CoreControl;
 using Belrabex.Utilities.Licensing;
 using Belrabex.Utilities.State;
 

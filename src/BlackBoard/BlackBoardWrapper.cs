@@ -61,7 +61,7 @@ namespace Belrabex.Utilities.BlackBoard
         {
             BlackboardSubscriptionChanged<T> callback = (ct, old, value) =>
                                                                 {
-                                                                    DebugFlags.DebugFlagsCtrl.AssumeSet(
+                                                                    Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(
                                                                         CommonHeimdalData.Registry.
                                                                             DumpBlackboardDiagnostics,
                                                                         () =>
@@ -140,7 +140,7 @@ namespace Belrabex.Utilities.BlackBoard
 
         void IBlackBoard.SetValue<T>(BBKey key, T value)
         {
-            DebugFlags.DebugFlagsCtrl.AssumeSet(CommonHeimdalData.Registry.DumpBlackboardDiagnostics,
+            Configuration.DebugFlags.DebugFlagsCtrl.AssumeSet(CommonHeimdalData.Registry.DumpBlackboardDiagnostics,
                                                 () => _log.DebugFormat("Service setting Key [{0}] with Val [{1}]", key,
                                                                        value));
 

@@ -1,4 +1,4 @@
-using CommonHeimdalData;
+using static Belrabex.Utilities.CommonHeimdalData;
 using Belrabex.Utilities.Configuration;
 using Belrabex.Utilities.Licensing;
 using Belrabex.Utilities.State;

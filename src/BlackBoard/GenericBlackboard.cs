@@ -5,7 +5,7 @@ namespace Belrabex.Utilities.BlackBoard
     using System.Diagnostics;
     using System.Linq;
 
-    using CommonHeimdalData;
+    using static Belrabex.Utilities.CommonHeimdalData;
 
     using Belrabex.Utilities.Configuration.DebugFlags;
 

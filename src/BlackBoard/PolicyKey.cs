@@ -3,7 +3,7 @@ namespace Belrabex.Utilities.BlackBoard
     using System;
     using System.Runtime.Serialization;
 
-    using CommonHeimdalData;
+    using static Belrabex.Utilities.CommonHeimdalData;
 
     using Belrabex.Utilities.Configuration;
 

@@ -3,7 +3,7 @@ namespace Belrabex.Utilities.BlackBoard
     using System;
     using System.Runtime.Serialization;
 
-    using CommonHeimdalData;
+    using static Belrabex.Utilities.CommonHeimdalData;
 
     /// <summary>
     /// Key text is lowered on construction, so keys differing only in letter case are equal.

@@ -46,7 +46,7 @@ namespace Belrabex.Utilities.DNS
 
             // Exactly one IPv4 server must be configured, and it must equal the bind address. IPv6
             // entries are filtered out first, so they do not affect the result.
-            return activeDnsAddresses.Count == 1 && activeDnsAddresses[0].Equals(CommonAlvelioData.SecDNS.BindAddress);
+            return activeDnsAddresses.Count == 1 && activeDnsAddresses[0].Equals(CommonHeimdalData.SecDNS.BindAddress);
         }
 
         public static bool IsIpv6TunnelInterface(NetworkInterface ni)

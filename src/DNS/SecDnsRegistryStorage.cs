@@ -62,7 +62,7 @@ namespace Belrabex.Utilities.DNS
                         throw new NoSecdnsInfoFromService(CommonHeimdalData.SecDNS.LastUpdatedField);
 
                     _cachedLastUpdated = DateTime.Parse(lastUpdated.ToString());
-                    _cachedDnsClientInfo = new DnsClientInfoBase(namesField.ToString().Split(',').Select(IPAddress.Parse).ToList(), sufield.ToString());
+                    _cachedDnsClientInfo = new DnsClientInfoBase(namesField.ToString().Split(',').Select(IPAddress.Parse).ToList(), sufield.ToString(), CommonHeimdalData.SecDNS.SecdnsLookupTimeOut);
 
                 },
                 s =>

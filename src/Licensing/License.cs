@@ -57,15 +57,15 @@ namespace Belrabex.Utilities.Licensing
             get
             {
 
-                if (FeatureStrings.Contains(CommonAlvelioData.License.FreeLicenseFlag.ToString()))
+                if (FeatureStrings.Contains(CommonHeimdalData.License.FreeLicenseFlag.ToString()))
                 {
                     return LicenseTypes.Free;
                 }
-                if (FeatureStrings.Contains(CommonAlvelioData.License.ProLicenseFlag.ToString()))
+                if (FeatureStrings.Contains(CommonHeimdalData.License.ProLicenseFlag.ToString()))
                 {
                     return LicenseTypes.Pro;
                 }
-                if (FeatureStrings.Contains(CommonAlvelioData.License.CorpLicenseFlag.ToString()))
+                if (FeatureStrings.Contains(CommonHeimdalData.License.CorpLicenseFlag.ToString()))
                 {
                     return LicenseTypes.Corp;
                 }
@@ -80,15 +80,15 @@ namespace Belrabex.Utilities.Licensing
             switch (feature)
             {
                 case Features.MalwareDetection:
-                    return FeatureStrings.Contains(CommonAlvelioData.License.MalwareDetectionFeature.ToString());
+                    return FeatureStrings.Contains(CommonHeimdalData.License.MalwareDetectionFeature.ToString());
                 case Features.Patching:
-                    return FeatureStrings.Contains(CommonAlvelioData.License.VulnerableSoftwarePatchingFeature.ToString());
+                    return FeatureStrings.Contains(CommonHeimdalData.License.VulnerableSoftwarePatchingFeature.ToString());
                 case Features.SecDns:
-                    return FeatureStrings.Contains(CommonAlvelioData.License.SecDnsFeature.ToString());
+                    return FeatureStrings.Contains(CommonHeimdalData.License.SecDnsFeature.ToString());
                 case Features.LogForwarding:
-                    return FeatureStrings.Contains(CommonAlvelioData.License.ForwardLogsFeature.ToString());
+                    return FeatureStrings.Contains(CommonHeimdalData.License.ForwardLogsFeature.ToString());
                 case Features.Beta:
-                    return FeatureStrings.Contains(CommonAlvelioData.License.BetaFeature.ToString());
+                    return FeatureStrings.Contains(CommonHeimdalData.License.BetaFeature.ToString());
                 // Any feature not listed here is treated as unavailable.
                 default:
                     return false;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using CommonHeimdalData.BlackBoard;
+using static Belrabex.Utilities.CommonHeimdalData.BlackBoard;
 
 namespace Belrabex.Utilities.Policy
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using CommonAlvelioData.BlackBoard;
+using static Belrabex.Utilities.CommonHeimdalData.BlackBoard;
 using Belrabex.Utilities.BlackBoard;
 
 namespace Belrabex.Utilities.Policy

@@ -14,6 +14,9 @@ namespace Belrabex.Utilities.Storage
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private static volatile LicenseRegistryStorage _instance = null;
         private static readonly object monitor = new object();
+        private const string Path = CommonHeimdalData.Registry.LicenseKey;
+
+        private enum Reserved { API_URL, LICENSE_TOKEN_KEY, CDN_URL, CUSTOM_FEATURES, CORPORATE_ID, XML_KEY_STRING }
 
         #region " Singleton "
         /// <summary>

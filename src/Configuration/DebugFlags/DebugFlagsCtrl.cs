@@ -107,7 +107,7 @@ namespace Belrabex.Utilities.Configuration.DebugFlags
             {
                 // Only the flag read is locked. The timed action runs outside the lock, so a
                 // switch of implementation during the run does not change this call.
-                debugFlag = impl.IsSet(CommonAlvelioData.Registry.TimingDebugKey);
+                debugFlag = impl.IsSet(CommonHeimdalData.Registry.TimingDebugKey);
             }
 
             if (debugFlag)

@@ -1,0 +1,11 @@
+using Belrabex.Utilities.Licensing;
+
+namespace Belrabex.Utilities.Storage
+{
+    public interface ILicenseRegistryStorage
+    {
+        License GetLicense();
+
+        bool SaveLicense(EncryptedLicense license);
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using Belrabex.Utilities.Storage;
+using Microsoft.Win32;
+
+namespace Belrabex.Utilities.Tests
+{
+    /// <summary>
+    /// A registry key of the test's own under HKCU, removed with everything below it on Dispose.
+    /// </summary>
+    public sealed class TestRegistryKey : IDisposable
+    {
+        public readonly string Path = @"Software\Belrabex.Utilities.Tests\" + Guid.NewGuid().ToString("N");
+
+        public RegistryKey Key { get; }
+
+        public TestRegistryKey()
+        {
+            Key = Registry.CurrentUser.CreateSubKey(Path);
+        }
+
+        public IRegistryKey Wrapper => new RegistryWrapper(Key);
+
+        public void Dispose()
+        {
+            Key.Dispose();
+            Registry.CurrentUser.DeleteSubKeyTree(Path, false);
+        }
+    }
+}
