@@ -244,8 +244,9 @@ namespace Belrabex.Utilities
 
                     // Accepted only if it equals the Code of a language from
                     // Language.GetAllLanguages(), which is queried again on every check. Contains
-                    // uses ordinal comparison, so "en-us" fails where "en-US" passes.
-                    CachedResult.Add(Language.ToString(), PolicySetting<string>.New(Language, "en-US", blackBoard,
+                    // uses ordinal comparison, so "en-gb" fails where "en-GB" passes. The default is
+                    // the library's default language, en-GB.
+                    CachedResult.Add(Language.ToString(), PolicySetting<string>.New(Language, Localization.Language.GetDefaultLanguage().Code, blackBoard,
                                                                                     new List<Func<string, bool>>
                                                                                     {
                                                                                         a =>

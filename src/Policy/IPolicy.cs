@@ -44,6 +44,11 @@ namespace Belrabex.Utilities.Policy
         void Subscribe(PolicyChangedEventHandler<T> handler);
 
         void Unsubscribe(PolicyChangedEventHandler<T> handler);
+
+        /// <summary>
+        /// Reads a policy document's value as T.
+        /// </summary>
+        T Convert(object o);
     }
 
     /// <summary>
@@ -52,6 +57,10 @@ namespace Belrabex.Utilities.Policy
     public interface IPolicySettingAdmin<T>
     {
         void DependsOn(BBKey key);
+
+        void SetPolicyValue(T val);
+
+        void SetPolicyNotDefinedValue(T val);
     }
 
     public delegate void PolicyChangedEventHandler<T>(object sender, PolicyChangedEventArgs<T> e);

@@ -78,9 +78,8 @@ namespace Belrabex.Utilities.Policy
 						var generic = policyBaseType.MakeGenericType(settingType);
 
 						ApplySetting(generic, p, s, settingType, valueType);
-						// Writes back the object's own private defaultValue through the admin
-						// setter. A type without that field throws here, and the catch below skips
-						// only this setting.
+						// Writes the setting's own _policynotdefinedvalue back through
+						// SetPolicyNotDefinedValue, so the blackboard holds it too.
 						ApplyDefaultValue(generic, p);
 
 						p.BaseAdminView.SetPolicyDisabledResourceKey(CommonHeimdalData.PolicyDisabledResourceKey);
@@ -102,11 +101,11 @@ namespace Belrabex.Utilities.Policy
 
 		private static void ApplyDefaultValue(Type generic, IPolicy p) {
 			var defVal = GetDefaultValue(p);
-			generic.GetMethod("set_DefaultValue").Invoke(p, new[] {defVal});
+			generic.GetMethod("SetPolicyNotDefinedValue").Invoke(p, new[] {defVal});
 		}
 
 		private static object GetDefaultValue(IPolicy p) {
-			const string field = "defaultValue";
+			const string field = "_policynotdefinedvalue";
 			const System.Reflection.BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
 
 			var fi = p.GetType().GetField(field, flags);
@@ -118,10 +117,10 @@ namespace Belrabex.Utilities.Policy
 			// A null value changes only writability and leaves the current value in place.
 			if (s.Value != null) {
 				var toOfType = valueType.MakeGenericType(settingType);
-				var to = toOfType.GetMethod("TransferFrom");
+				var to = toOfType.GetMethod("Convert");
 				var policySetting = to.Invoke(p, new[] {s.Value});
 
-				generic.GetMethod("set_Value").Invoke(p, new[] {policySetting});
+				generic.GetMethod("SetPolicyValue").Invoke(p, new[] {policySetting});
 			}
 		}
 
