@@ -69,14 +69,14 @@ namespace Belrabex.Utilities
         public static byte[] decrypt(SymmetricAlgorithm algo, byte[] ciphertext)
         {
             byte[] bytes;
-            using (ICryptoTransform encryptor = algo.CreateDecryptor())
+            // The input is what encrypt writes: the IV, then the ciphertext.
+            byte[] iv = new byte[algo.BlockSize / 8];
+            Array.Copy(ciphertext, 0, iv, 0, iv.Length);
+            using (ICryptoTransform encryptor = algo.CreateDecryptor(algo.Key, iv))
             {
-                bytes = encryptor.TransformFinalBlock(ciphertext, 0, ciphertext.Length);
+                bytes = encryptor.TransformFinalBlock(ciphertext, iv.Length, ciphertext.Length - iv.Length);
             }
-            byte[] encryptedBytes = new byte[algo.IV.Length + bytes.Length];
-            Array.Copy(algo.IV, 0, encryptedBytes, 0, algo.IV.Length);
-            Array.Copy(bytes, 0, encryptedBytes, algo.IV.Length, bytes.Length);
-            return encryptedBytes;
+            return bytes;
         }
 
         public static byte[] decompress(byte[] buffer)

@@ -122,7 +122,7 @@ namespace Belrabex.Utilities
 			HttpWebRequest vr = (HttpWebRequest)WebRequest.Create(url);
 			if (String.IsNullOrEmpty(userAgent))				// then use default
 			{
-				vr.UserAgent = "AlvelioService-" + AgentInfo.FileVersion + "-" + Extensions.OsInfo;
+				vr.UserAgent = "AlvelioService-" + AgentInfo.FileVersion + "-" + Extensions.OsInfo.Value;
 			}
 			else
 			{
@@ -224,13 +224,13 @@ namespace Belrabex.Utilities
 		public static WebClient NewWebClient()
 		{
 			WebClient client = new WebClient();
-			client.Headers.Add(System.Net.HttpRequestHeader.UserAgent, @"AlvelioService-" + AgentInfo.FileVersion + "-" + OsInfo);
+			client.Headers.Add(System.Net.HttpRequestHeader.UserAgent, @"AlvelioService-" + AgentInfo.FileVersion + "-" + OsInfo.Value);
 			return client;
 		}
 
 		/// <summary>
-		/// This is computed once, when the type initializes.
+		/// This is computed once, on first use, so the other helpers do not need OSInfo's WMI query.
 		/// </summary>
-		private static readonly string OsInfo = OSInfo.GetOsInfo();
+		private static readonly Lazy<string> OsInfo = new Lazy<string>(OSInfo.GetOsInfo);
 	}
 }

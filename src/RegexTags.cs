@@ -3,8 +3,9 @@ namespace Belrabex.Utilities
     /// <summary>
     /// Tags of the regular-expression registry paths that RegistryFunctions.CheckRegistry matches.
     /// A tagged path segment is the open tag, a tag name, the close tag and then the regular
-    /// expression, e.g. &lt;RegistryData:Product:RegistryData&gt;^App\d+$ ; the tag name is where
-    /// the matched text is reported. Tags hold no backslash, so a tagged segment stays one segment.
+    /// expression, e.g. &lt;RegistryData:Product:RegistryData&gt;^App[0-9]+$ ; the tag name is where
+    /// the matched text is reported. Neither the tags nor the expression hold a backslash, so a tagged
+    /// segment stays one segment.
     /// </summary>
     public static class RegexTags
     {

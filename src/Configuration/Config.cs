@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Xml.Linq;
 using log4net;
 
 namespace Belrabex.Utilities.Configuration
@@ -38,12 +39,17 @@ namespace Belrabex.Utilities.Configuration
 		}
 
 		/// <summary>
-		/// Loads from XML.
+		/// Loads from XML: one application exception for each PatchingException element that
+		/// carries Name and Version attributes, in document order.
 		/// </summary>
 		/// <param name="xmlDoc">The XML document.</param>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void LoadFromXML(string xmlDoc)
 		{
+			ApplicationExceptions = XDocument.Parse(xmlDoc).Descendants("PatchingException")
+				.Where(e => e.Attribute("Name") != null && e.Attribute("Version") != null)
+				.Select(e => new PatchingException(e.Attribute("Name").Value, e.Attribute("Version").Value))
+				.ToList();
 		}
 	}
 

@@ -5,7 +5,8 @@ using Microsoft.Win32;
 namespace Belrabex.Utilities.Tests
 {
     /// <summary>
-    /// A registry key of the test's own under HKCU, removed with everything below it on Dispose.
+    /// A registry key of the test's own (under HKCU unless another hive is given), removed with
+    /// everything below it on Dispose.
     /// </summary>
     public sealed class TestRegistryKey : IDisposable
     {
@@ -13,9 +14,12 @@ namespace Belrabex.Utilities.Tests
 
         public RegistryKey Key { get; }
 
-        public TestRegistryKey()
+        private readonly RegistryKey hive;
+
+        public TestRegistryKey(RegistryKey hive = null)
         {
-            Key = Registry.CurrentUser.CreateSubKey(Path);
+            this.hive = hive ?? Registry.CurrentUser;
+            Key = this.hive.CreateSubKey(Path);
         }
 
         public IRegistryKey Wrapper => new RegistryWrapper(Key);
@@ -23,7 +27,7 @@ namespace Belrabex.Utilities.Tests
         public void Dispose()
         {
             Key.Dispose();
-            Registry.CurrentUser.DeleteSubKeyTree(Path, false);
+            hive.DeleteSubKeyTree(Path, false);
         }
     }
 }
