@@ -7,11 +7,13 @@ namespace Belrabex.Utilities.Tests
 {
     public class BloomFilterTests : IDisposable
     {
-        private readonly string dump = Path.GetTempFileName();
+        private readonly TempFolder folder = new TempFolder();
+
+        private string dump => Path.Combine(folder.Path, "dump");
 
         public void Dispose()
         {
-            File.Delete(dump);
+            folder.Dispose();
         }
 
         private static readonly string[] Names = { "malware.example", "phish.example", "bad.example" };

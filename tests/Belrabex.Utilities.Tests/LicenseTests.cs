@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Text;
 using Belrabex.Utilities.Licensing;
 using Belrabex.Utilities.Storage;
@@ -17,15 +16,9 @@ namespace Belrabex.Utilities.Tests
         {
             var text = "{\"features\":[\"" + CommonHeimdalData.License.CorpLicenseFlag + "\"]}";
             Assert.Throws<TypeInitializationException>(() => License.FromString(text));
-            var file = Path.GetTempFileName();
-            try
+            using (var folder = new TempFolder())
             {
-                File.WriteAllText(file, text);
-                Assert.Throws<TypeInitializationException>(() => License.FromFile(file));
-            }
-            finally
-            {
-                File.Delete(file);
+                Assert.Throws<TypeInitializationException>(() => License.FromFile(folder.File("license.txt", text)));
             }
 
             Assert.Throws<LicenseDoesntExistException>(() => new LicenseRegistryStorage().GetLicense());
