@@ -23,7 +23,7 @@ namespace Belrabex.Utilities
             MemoryStream stream = new MemoryStream();
             // Uses the runtime type, so a null argument throws here.
             new XmlSerializer(objectToSerialize.GetType()).Serialize((Stream) stream, objectToSerialize);
-            ASCIIEncoding encoding = new ASCIIEncoding();
+            UTF8Encoding encoding = new UTF8Encoding();
             return encoding.GetString(stream.ToArray());
         }
     }

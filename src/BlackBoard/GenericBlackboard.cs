@@ -134,7 +134,7 @@ namespace Belrabex.Utilities.BlackBoard
                     oldValue = this.values[key];
                     // An equal value is still stored but no subscriber is told; a new key always
                     // notifies as Create with default(T) as old.
-                    if (oldValue.Equals(value))
+                    if (Equals(oldValue, value))
                     {
                         invokeAction = false;
                     }

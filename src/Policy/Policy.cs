@@ -65,7 +65,8 @@ namespace Belrabex.Utilities.Policy
 
 		public override string ToString()
 		{
-			var serializer = new DataContractJsonSerializer(typeof(Policy));
+			var serializer = new DataContractJsonSerializer(typeof(Policy), new[] { typeof(EmptyPolicyDefaultFreePolicyItem) },
+				int.MaxValue, false, new JsonSurrogate(), false);
 			using (var stream = new MemoryStream())
 			{
 				serializer.WriteObject(stream, this);

@@ -24,7 +24,7 @@ namespace Belrabex.Utilities.Storage
         /// <returns>True if the DnsBindAddress key is set to the only IP</returns>
         public bool HasSecureDnsEnabled(string id)
         {
-            var result = _registryLocalMachine.UsingWritableSubKey(@"SYSTEM\CurrentControlSet\Tcpip\Parameters\Interfaces",
+            var result = _registryLocalMachine.UsingWritableSubKey(CommonHeimdalData.SecDNS.InterfacePath,
                 key => key.UsingWritableSubKey<List<IPAddress>>(id, ikey =>
                 {
                     var x = RegistryFunctions.RegistryObject2NameServerList(ikey.GetValue("DnsBindAddress"));
@@ -41,7 +41,7 @@ namespace Belrabex.Utilities.Storage
         /// </summary>
         public bool HasDnsViaDhcp(string id)
         {
-            return _registryLocalMachine.UsingReadableSubkey(@"SYSTEM\CurrentControlSet\Tcpip\Parameters\Interfaces\" + id,
+            return _registryLocalMachine.UsingReadableSubkey(CommonHeimdalData.SecDNS.InterfacePath + @"\" + id,
                 key =>
                 {
                     var nsServer = key.GetValue("NameServer");
@@ -58,7 +58,7 @@ namespace Belrabex.Utilities.Storage
         /// </summary>
         public IEnumerable<IPAddress> DhcpNameservers(string id)
         {
-            return _registryLocalMachine.UsingReadableSubkey(@"SYSTEM\CurrentControlSet\Tcpip\Parameters\Interfaces\" + id,
+            return _registryLocalMachine.UsingReadableSubkey(CommonHeimdalData.SecDNS.InterfacePath + @"\" + id,
                 key =>
                 {
                     var nsServer = key.GetValue("NameServer");
@@ -68,9 +68,9 @@ namespace Belrabex.Utilities.Storage
 
                     // A missing value or key yields null, not an empty list, and is logged at
                     // Debug.
-                    return NoResultandLog<IEnumerable<IPAddress>>(@"SYSTEM\CurrentControlSet\Tcpip\Parameters\Interfaces\" + key.Name +" - No NameServer?", null);
+                    return NoResultandLog<IEnumerable<IPAddress>>(CommonHeimdalData.SecDNS.InterfacePath + @"\" + key.Name +" - No NameServer?", null);
                 },
-                s => NoResultandLog<IEnumerable<IPAddress>>(@"SYSTEM\CurrentControlSet\Tcpip\Parameters\Interfaces\" + s + " missing", null));
+                s => NoResultandLog<IEnumerable<IPAddress>>(CommonHeimdalData.SecDNS.InterfacePath + @"\" + s + " missing", null));
         }
 
         /// <summary>

@@ -73,5 +73,24 @@ namespace Belrabex.Utilities.Tests
                 Assert.True(DebugFlagsCtrl.IsSet(DumpPolicy));
             }
         }
+
+        [Fact]
+        public void RegistrySetAllTrueTurnsEveryFlagOnButOverridesWin()
+        {
+            using (var registry = new TestRegistryKey())
+            {
+                using (var flags = registry.Key.CreateSubKey(SecdnsInteraction.RegKeyPath + "DebugFlags"))
+                {
+                    flags.SetValue("D.SetAllTrue", "True");
+                    flags.SetValue("D.DumpPolicy", "False");
+                }
+
+                DebugFlagsCtrl.UseRegistryDebugFlags(new BaseRegistryStorage(registry.Wrapper));
+                Assert.True(DebugFlagsCtrl.IsSet(Timing));
+                Assert.True(DebugFlagsCtrl.IsSet(DumpPolicy));
+                DebugFlagsCtrl.Override(Timing, false);
+                Assert.False(DebugFlagsCtrl.IsSet(Timing));
+            }
+        }
     }
 }

@@ -40,11 +40,12 @@ namespace Belrabex.Utilities.Tests
         [Fact]
         public void XmlSerializationRoundTrips()
         {
-            var settings = new ProxySettings { ProxyHost = "proxy.example", ProxyPort = "3128", CreateDate = new DateTime(2026, 12, 1) };
+            var settings = new ProxySettings { ProxyHost = "proxy.example", ProxyUsername = "Café", ProxyPort = "3128", CreateDate = new DateTime(2026, 12, 1) };
             var xml = settings.SerializeToXmlString();
             Assert.StartsWith("<?xml", xml);
             var back = xml.FromXMLToObject<ProxySettings>();
             Assert.Equal("proxy.example", back.ProxyHost);
+            Assert.Equal("Café", back.ProxyUsername);
             Assert.Equal(new DateTime(2026, 12, 1), back.CreateDate);
             Assert.Throws<InvalidOperationException>(() => "<Language/>".FromXMLToObject<ProxySettings>());
         }

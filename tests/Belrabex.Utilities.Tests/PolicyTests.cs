@@ -126,6 +126,31 @@ namespace Belrabex.Utilities.Tests
         }
 
         [Fact]
+        public void AReappliedPolicyChangesTheValueAndRaisesTheChangeNotice()
+        {
+            const string Everyone = "{\"type\":\"const\",\"value\":true}";
+            Func<string, Policy.Policy> hostPolicy = host => Document(PolicyJson("everyone", Everyone, "{\"name\":\"proxyhost\",\"value\":\"" + host + "\",\"writable\":false}"));
+            hostPolicy("first.example").Apply(board, new List<string>());
+            var setting = Setting<string>(PolicyKeys.ProxyHost);
+            var notices = 0;
+            setting.Subscribe((sender, e) => notices++);
+            notices = 0;
+
+            hostPolicy("second.example").Apply(board, new List<string>());
+            Assert.Equal("second.example", setting.GetValue());
+            Assert.Equal(1, notices);
+        }
+
+        [Fact]
+        public void APolicyDocumentWritesItselfAsJson()
+        {
+            var text = Document(PolicyJson("admins", AdminsFilter, "{\"name\":\"proxyport\",\"value\":3128,\"writable\":false}")).ToString();
+            Assert.Contains("\"name\":\"admins\"", text);
+            Assert.Contains("userMemberGroups", text);
+            Assert.Contains("\"name\":\"empty\"", text);
+        }
+
+        [Fact]
         public void TheFallbackPolicyAppliesWhenNoFilterMatchesOrRuns()
         {
             var policy = Document(

@@ -153,7 +153,7 @@ namespace Belrabex.Utilities.Tests
         {
             using (var registry = new TestRegistryKey())
             {
-                using (var nic = registry.Key.CreateSubKey(@"SYSTEM\CurrentControlSet\Tcpip\Parameters\Interfaces\{nic}"))
+                using (var nic = registry.Key.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\{nic}"))
                 {
                     nic.SetValue("NameServer", "127.0.0.1,127.0.0.2");
                     nic.SetValue("DnsBindAddress", "127.0.0.1");

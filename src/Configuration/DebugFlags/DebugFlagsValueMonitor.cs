@@ -9,7 +9,8 @@ namespace Belrabex.Utilities.Configuration.DebugFlags
     /// <summary>
     /// Reads the registry debug flags every period. The registry holds each flag under its short
     /// name (D.UseTimingDebugging); the value of this monitor holds it under the full name that the
-    /// callers ask for (CommonHeimdalData.Registry.TimingDebugKey).
+    /// callers ask for (CommonHeimdalData.Registry.TimingDebugKey). When D.SetAllTrue is on, every
+    /// flag reads as on.
     /// </summary>
     public class DebugFlagsValueMonitor : ValueMonitor<IDictionary<string, bool>>
     {
@@ -29,9 +30,13 @@ namespace Belrabex.Utilities.Configuration.DebugFlags
 
         protected override IDictionary<string, bool> ReadValue()
         {
-            return this.registryStorage.GetDebugFlags().ToDictionary(
+            var flags = this.registryStorage.GetDebugFlags().ToDictionary(
                 kv => CommonHeimdalData.Registry.ConfigurationDebugFlagsKey + @"\" + kv.Key,
                 kv => kv.Value);
+            bool setAllTrue;
+            return flags.TryGetValue(CommonHeimdalData.Registry.SetAllTrueDebugFlag, out setAllTrue) && setAllTrue
+                ? new TrueDict()
+                : flags;
         }
     }
 }
