@@ -146,12 +146,12 @@ namespace Belrabex.Utilities
                         object platform = null;
                         try
                         {
-                            platform = obj.GetPropertyValue("ProductType");
+                            platform = obj.GetPropertyValue("OSArchitecture");
 
                             if (platform != null)
                             {
                                 string tmp = platform.ToString();
-                                arch = tmp.Contains("x64") ? 64 : 32;
+                                arch = tmp.Contains("64") ? 64 : 32;
                             }
                         }
                         catch

@@ -468,15 +468,15 @@ namespace Belrabex.Utilities
             // Replace substitutes every occurrence of the token, not only the leading one.
             if (fileName.StartsWith(@"%SysArchive%\"))
             {
-                fullFile = fileName.Replace(@"%SysArchive%\", Environment.GetFolderPath(Environment.SpecialFolder.System));
+                fullFile = fileName.Replace(@"%SysArchive%", Environment.GetFolderPath(Environment.SpecialFolder.System));
             }
             else if (fileName.StartsWith(@"%SysArchiveWin32%\"))
             {
-                fullFile = fileName.Replace(@"%SysArchiveWin32%\", Environment.GetFolderPath(Environment.SpecialFolder.System));
+                fullFile = fileName.Replace(@"%SysArchiveWin32%", Environment.GetFolderPath(Environment.SpecialFolder.System));
             }
             else if (fileName.StartsWith(@"%SysArchinve%\"))
             {
-                fullFile = fileName.Replace(@"%SysArchinve%\", Environment.GetFolderPath(Environment.SpecialFolder.System));
+                fullFile = fileName.Replace(@"%SysArchinve%", Environment.GetFolderPath(Environment.SpecialFolder.System));
             }
             else if (fileName.StartsWith(@"%TempFolder%\"))
             {
@@ -484,15 +484,15 @@ namespace Belrabex.Utilities
             }
             else if (fileName.StartsWith(@"%HOMEPATH%\"))
             {
-                fullFile = fileName.Replace(@"%HOMEPATH%\", Environment.GetEnvironmentVariable("HOMEPATH"));
+                fullFile = fileName.Replace(@"%HOMEPATH%", Environment.GetEnvironmentVariable("HOMEPATH"));
             }
             else if (fileName.StartsWith(@"%HKEY_LOCAL_MACHINE%\"))
             {
-                fullFile = fileName.Replace(@"%HKEY_LOCAL_MACHINE%\", Environment.GetEnvironmentVariable("HOMEPATH"));
+                fullFile = fileName.Replace(@"%HKEY_LOCAL_MACHINE%", Environment.GetEnvironmentVariable("HOMEPATH"));
             }
             else if (fileName.StartsWith(@"%APPDATA%\"))
             {
-                fullFile = fileName.Replace(@"%APPDATA%\", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
+                fullFile = fileName.Replace(@"%APPDATA%", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
             }
             else if (fileName.StartsWith(@"%WinDir%"))
             {
@@ -500,7 +500,7 @@ namespace Belrabex.Utilities
             }
             else if (fileName.StartsWith( @"%ProgFiles%\" ))
             {
-                fullFile = fileName.Replace(@"%ProgFiles%\", progFiles);
+                fullFile = fileName.Replace(@"%ProgFiles%", progFiles);
             }
             else
             {
@@ -654,7 +654,7 @@ namespace Belrabex.Utilities
 
             try
             {
-                ManagementObjectSearcher wmis = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMemory", "SELECT * FROM Win32_PhysicalMemoryArray");
+                ManagementObjectSearcher wmis = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMemoryArray");
                 foreach (ManagementObject wmi in wmis.Get())
                 {
                     actual = Convert.ToInt32(wmi["MaxCapacity"].ToString());
@@ -754,15 +754,15 @@ namespace Belrabex.Utilities
             // as absent, so the result is false.
             if (fileName.StartsWith(@"%SysArchive%\"))
             {
-                fullFile = fileName.Replace(@"%SysArchive%\", Environment.GetFolderPath(Environment.SpecialFolder.System));
+                fullFile = fileName.Replace(@"%SysArchive%", Environment.GetFolderPath(Environment.SpecialFolder.System));
             }
             else if (fileName.StartsWith(@"%SysArchiveWin32%\"))
             {
-                fullFile = fileName.Replace(@"%SysArchiveWin32%\", Environment.GetFolderPath(Environment.SpecialFolder.System));
+                fullFile = fileName.Replace(@"%SysArchiveWin32%", Environment.GetFolderPath(Environment.SpecialFolder.System));
             }
             else if (fileName.StartsWith(@"%SysArchinve%\"))
             {
-                fullFile = fileName.Replace(@"%SysArchinve%\", Environment.GetFolderPath(Environment.SpecialFolder.System));
+                fullFile = fileName.Replace(@"%SysArchinve%", Environment.GetFolderPath(Environment.SpecialFolder.System));
             }
             else if (fileName.StartsWith(@"%TempFolder%\"))
             {
@@ -770,7 +770,7 @@ namespace Belrabex.Utilities
             }
             else if (fileName.StartsWith(@"%HKEY_LOCAL_MACHINE%\"))
             {
-                fullFile = fileName.Replace(@"%HKEY_LOCAL_MACHINE%\", Environment.GetEnvironmentVariable(@"HKEY_LOCAL_MACHINE"));
+                fullFile = fileName.Replace(@"%HKEY_LOCAL_MACHINE%", Environment.GetEnvironmentVariable(@"HKEY_LOCAL_MACHINE"));
             }
             else if (fileName.StartsWith(@"%HomeDrive%"))
             {
@@ -786,7 +786,7 @@ namespace Belrabex.Utilities
             }
             else if (fileName.StartsWith(@"%PROGRAMFILES%\"))
             {
-                fullFile = fileName.Replace(@"%PROGRAMFILES%\", progFiles);
+                fullFile = fileName.Replace(@"%PROGRAMFILES%", progFiles);
             }
 
             // location is set only when the file is found, and stays empty otherwise.

@@ -14,7 +14,7 @@ namespace Belrabex.Utilities
         public bool bInheritHandle;
     }
 
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    [StructLayout(LayoutKind.Sequential)]
     public struct STARTUPINFO
     {
         public uint cb;

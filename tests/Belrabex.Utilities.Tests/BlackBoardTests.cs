@@ -27,13 +27,13 @@ namespace Belrabex.Utilities.Tests
             bb.RemoveValue<int>(new StringKey("interval"));
             Assert.Equal(new[] { "Create:0>5", "Update:5>6", "Delete:6>0" }, seen);
 
-            bb.Subscribe<bool>(Features.Patching.Aspect(FeatureAspect.LicenseAvailable), Record);
-            bb.SetValue(Features.Patching.Aspect(FeatureAspect.LicenseAvailable), true);
+            bb.Subscribe<bool>(Features.Beta.Aspect(FeatureAspect.LicenseAvailable), Record);
+            bb.SetValue(Features.Beta.Aspect(FeatureAspect.LicenseAvailable), false);
             bb.Subscribe<string>(new StringKey("x").PolicyAspect(PolicyAspect.Changed), Record);
             bb.SetValue(new StringKey("X").PolicyAspect(PolicyAspect.Changed), "c");
             // The same key under another value type is another entry.
             bb.SetValue(new StringKey("interval"), "text");
-            Assert.Equal(new[] { "Create:False>True", "Create:>c" }, seen.GetRange(3, 2));
+            Assert.Equal(new[] { "Create:False>False", "Create:>c" }, seen.GetRange(3, 2));
         }
 
         [Fact]

@@ -29,18 +29,14 @@ namespace Belrabex.Utilities.Tests
                 Assert.False(filter.Test("good.example"));
             }
 
-            // A bloom file: 2-byte value, then key count and bit count big-endian, then the bits.
-            const uint bits = 1024;
-            var table = new byte[bits / 8 + 1];
-            foreach (var index in Names.SelectMany(n => new StringBloomFilter(bits, 3, bits).CreateHashes(n)))
-            {
-                table[index / 8] |= (byte)(1 << (index % 8));
-            }
-
-            File.WriteAllBytes(dump, new byte[] { 0, 1, 0, 0, 0, 3, 0, 0, 4, 0 }.Concat(table).ToArray());
+            // A bloom file: 2-byte value, then key count (3) and bit count (64) big-endian, then
+            // 64/8+1 bytes of bits. The bits were worked out outside the library (python3): the
+            // names set bits (djb2 + n*ELF) mod 64 for n = 1..3, e.g. malware.example sets 45, 18, 55.
+            var table = new byte[] { 0x20, 0x08, 0x24, 0x04, 0x00, 0x20, 0x81, 0x00, 0x00 };
+            File.WriteAllBytes(dump, new byte[] { 0, 1, 0, 0, 0, 3, 0, 0, 0, 64 }.Concat(table).ToArray());
             var fromFile = StringBloomFilter.CreateFilterFromBloomFile(dump);
             Assert.All(Names, n => Assert.True(fromFile.Test(n)));
-            Assert.False(fromFile.Test("good.example"));
+            Assert.All(new[] { "good.example", "safe.example", "malware.exampl" }, n => Assert.False(fromFile.Test(n)));
 
             Assert.True(new StaticBloomFilter(true).Test("anything"));
             Assert.False(new StaticBloomFilter(false).Test("anything"));

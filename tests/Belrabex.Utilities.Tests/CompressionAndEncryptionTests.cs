@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using Ionic.Zip;
 using Xunit;
@@ -56,6 +57,14 @@ namespace Belrabex.Utilities.Tests
             var algo = Encrypt.getEncryptionAlgorithm(Enumerable.Range(1, 32).Select(i => (byte)i).ToArray());
             var encrypted = Encrypt.encrypt(algo, Data);
             Assert.Equal(algo.IV, encrypted.Take(16));
+            using (var aes = Aes.Create())
+            {
+                aes.Mode = CipherMode.CBC;
+                using (var framework = aes.CreateEncryptor(algo.Key, algo.IV))
+                {
+                    Assert.Equal(framework.TransformFinalBlock(Data, 0, Data.Length), encrypted.Skip(16));
+                }
+            }
             Assert.Equal(Data, Encrypt.decrypt(algo, encrypted));
             // decrypt reads the IV from its input, so another instance with the same key reads it too.
             var other = Encrypt.getEncryptionAlgorithm(algo.Key);

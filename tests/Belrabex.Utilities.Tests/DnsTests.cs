@@ -35,7 +35,7 @@ namespace Belrabex.Utilities.Tests
             Assert.Equal("Event Id: 1 Operational count: 0 : ", NetworkInterfaceHelper.CurrentDnsString(null));
             Assert.All(NetworkInterfaceHelper.NetworkInterfaces(), ni => Assert.NotEqual(NetworkInterfaceType.Loopback, ni.NetworkInterfaceType));
 
-            Assert.True(DnsCacheHelper.CanDoDnsLookup("localhost"));
+            Assert.True(DnsCacheHelper.CanDoDnsLookup(TimeSpan.FromSeconds(5), "localhost"));
         }
     }
 }
