@@ -236,6 +236,7 @@ namespace Belrabex.Utilities
             catch (Exception e)
             {
                 log.Debug(e.ToString());
+                throw;
             }
         }
 
@@ -244,7 +245,7 @@ namespace Belrabex.Utilities
             try
             {
                 string fileText;
-                using (FileStream destinationStream = new FileStream(encryptedFileName, FileMode.OpenOrCreate, FileAccess.Read))
+                using (FileStream destinationStream = new FileStream(encryptedFileName, FileMode.Open, FileAccess.Read))
                 {
                     using (StreamReader sr = new StreamReader(destinationStream))
                     {
@@ -262,6 +263,7 @@ namespace Belrabex.Utilities
             catch (Exception e)
             {
                 log.Debug(e.ToString());
+                throw;
             }
         }
 

@@ -91,6 +91,10 @@ namespace Belrabex.Utilities.Tests
                 utility.DecryptFile(sealedFile, opened);
                 Assert.NotEqual("abc", File.ReadAllText(sealedFile));
                 Assert.Equal("abc", File.ReadAllText(opened));
+                // A missing source or a damaged encrypted file is reported to the caller.
+                Assert.Throws<FileNotFoundException>(() => utility.EncryptFile(Path.Combine(folder.Path, "gone.txt"), sealedFile));
+                var damaged = folder.File("damaged.txt", File.ReadAllText(sealedFile).Substring(2));
+                Assert.ThrowsAny<CryptographicException>(() => utility.DecryptFile(damaged, opened));
                 Assert.Equal("900150983CD24FB0D6963F7D28E17F72", SecurityUtility.CalculateChecksum(plain));
                 Assert.Equal("", SecurityUtility.CalculateChecksum(Path.Combine(folder.Path, "missing")));
             }
