@@ -34,6 +34,11 @@ namespace Belrabex.Utilities.BlackBoard
         /// </summary>
         private readonly Dictionary<BBKey, Dictionary<Guid, object>> _keySubscriptions;
 
+        /// <summary>
+        /// Maps each subscription id to the caller's action, which Unsubscribe looks for.
+        /// </summary>
+        private readonly Dictionary<Guid, object> _subscribedActions = new Dictionary<Guid, object>();
+
         #endregion
 
         public BlackBoardWrapper()
@@ -91,6 +96,7 @@ namespace Belrabex.Utilities.BlackBoard
                 _keySubscriptions.Add(key, new Dictionary<Guid, object>());
             }
             var callback = Subscribe(key, action);
+            _subscribedActions.Add(subscriptionId, action);
 
             // Every supported type needs a matching Subscribe operation here and a matching change
             // callback below. The local entry is stored before the service call, so a change
@@ -196,12 +202,14 @@ namespace Belrabex.Utilities.BlackBoard
                 // below.
                 var l = (from kv1 in kv.GuidDict select new {IdToken = kv1.Key, Action = kv1.Value}).ToList();
 
-                // Delegate equality requires the same target and method.
-                foreach (var kv2 in l.Where(guidKv => guidKv.Action.Equals(action)))
+                // The stored callbacks wrap the caller's action, so the action kept for each id is
+                // compared; delegate equality requires the same target and method.
+                foreach (var kv2 in l.Where(guidKv => _subscribedActions[guidKv.IdToken].Equals(action)))
                 {
                     // The local entry is removed before telling the service. The key's outer entry
                     // stays even when it becomes empty.
                     _keySubscriptions[kv.Key].Remove(kv2.IdToken);
+                    _subscribedActions.Remove(kv2.IdToken);
                     ServiceClient.Unsubscribe(kv2.IdToken);
                 }
             }

@@ -34,9 +34,9 @@ namespace Belrabex.Utilities.BlackBoard
 
         public static BBKeyCondition Explicit(this BBKey key)
         {
-            // Sets both flags.
+            // Sets only the explicit flag, as Explicit on a condition does.
             var anExplicitFlag = true;
-            return new BBKeyCondition(key, true, anExplicitFlag);
+            return new BBKeyCondition(key, false, anExplicitFlag);
         }
 
         /// <summary>

@@ -34,6 +34,7 @@ namespace Belrabex.Utilities.BlackBoard
         public UnsubscribeKey Subscribe(BBKey key, BlackboardSubscriptionChanged<T> action, bool pushContainingKey = true)
         {
             bool pushActionValue;
+            T currentValue = default(T);
             UnsubscribeKey unsubscribeKey;
             lock (this.threadsafelock)
             {
@@ -42,6 +43,7 @@ namespace Belrabex.Utilities.BlackBoard
                 if (pushContainingKey && this.values.ContainsKey(key))
                 {
                     pushActionValue = true;
+                    currentValue = this.values[key];
                 }
                 else
                 {
@@ -57,8 +59,8 @@ namespace Belrabex.Utilities.BlackBoard
             if (pushActionValue)
             {
                 // Invoked after the lock is released so a slow callback does not block other
-                // threads using the blackboard.
-                action(ChangeType.Create, default(T), this.values[key]);
+                // threads using the blackboard; the value pushed is the one read under the lock.
+                action(ChangeType.Create, default(T), currentValue);
             }
 
             return unsubscribeKey;
@@ -99,12 +101,12 @@ namespace Belrabex.Utilities.BlackBoard
 
             stopWatch.Stop();
             // The timing line is logged only when the timing debug flag is set; it reports the
-            // live subscriber count, which can differ from the snapshot just invoked.
+            // number of subscribers just invoked.
             DebugFlagsCtrl.AssumeSet(
                 Registry.TimingDebugKey, 
                 () =>
                     {
-                    log.DebugFormat("{0} on {1} {2} has {3} subscribers and the current value is {4}", stopWatch.Elapsed, a, t, this.subscribers[a].Count, value);
+                    log.DebugFormat("{0} on {1} {2} has {3} subscribers and the current value is {4}", stopWatch.Elapsed, a, t, subs.Count, value);
                 });
         }
 
@@ -151,18 +153,25 @@ namespace Belrabex.Utilities.BlackBoard
         }
 
         /// <summary>
-        /// Stores the seed only when the key has no value yet; in that case the subscriber is added
-        /// afterwards and is not pushed the seed.
+        /// Stores the seed only when the key has no value yet; in that case the subscriber is not
+        /// pushed the seed, while the key's other subscribers are told of it.
         /// </summary>
         public UnsubscribeKey SeedAndSubscribe(BBKey key, T seed, BlackboardSubscriptionChanged<T> action)
         {
             T value = seed;
             bool doSetValue = false;
+            List<BlackboardSubscriptionChanged<T>> subs = null;
+            UnsubscribeKey unsubscribeKey = null;
             lock (this.threadsafelock)
             {
                 if (!this.values.ContainsKey(key))
                 {
                     doSetValue = true;
+                    // The seed is stored and the subscriber added under one lock, so no newer value
+                    // is overwritten and no later change is missed.
+                    this.values[key] = value;
+                    subs = this.RetrieveSubs(key);
+                    unsubscribeKey = this.Subscribe(key, action, false);
                 }
                 else
                 {
@@ -173,7 +182,8 @@ namespace Belrabex.Utilities.BlackBoard
 
             if (doSetValue)
             {
-                this.SetValue(key, value);
+                this.InvokeSub(key, ChangeType.Create, default(T), value, subs);
+                return unsubscribeKey;
             }
 
             // If a value already existed, pushing it gives the subscriber the current value
@@ -191,6 +201,7 @@ namespace Belrabex.Utilities.BlackBoard
                 if (this.unsubscribeMap.ContainsKey(unsub))
                 {
                     this.unsubscribeMap[unsub]();
+                    this.unsubscribeMap.Remove(unsub);
                 }
                 else
                 {

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Belrabex.Utilities.BlackBoard;
 using Belrabex.Utilities.Configuration;
 using Belrabex.Utilities.Licensing;
@@ -59,6 +61,21 @@ namespace Belrabex.Utilities.Tests
             board.Unsubscribe(action);
             board.SetValue(key, 3);
             Assert.Equal(new[] { "token 1", "delegate 1", "delegate 2" }, seen);
+
+            // A subscriber unsubscribed by its token is no longer held by the board.
+            var subscriber = SubscribeAndUnsubscribe(key);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(subscriber.IsAlive);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private WeakReference SubscribeAndUnsubscribe(BBKey key)
+        {
+            var received = new List<int>();
+            board.Unsubscribe(board.SubscribeWithUnsubscribe<int>(key, (ct, o, v) => received.Add(v)));
+            return new WeakReference(received);
         }
 
         [Fact]
@@ -73,6 +90,11 @@ namespace Belrabex.Utilities.Tests
             board.Subscribe<string>(new StringKey("a"), Record);
             board.Subscribe<int>(new StringKey("c"), Record);
             Assert.Equal(new[] { "Create:>set", "Create:>seed", "Create:0>7" }, seen);
+
+            // A subscriber that changes the seed when told of it: the new subscriber sees that change.
+            board.Subscribe<string>(new StringKey("d"), (ct, o, v) => board.SetValue(new StringKey("d"), "fixed"));
+            board.SeedAndSubscribe<string>(new StringKey("d"), "seed", Record);
+            Assert.Equal("Update:seed>fixed", seen[seen.Count - 1]);
         }
     }
 }

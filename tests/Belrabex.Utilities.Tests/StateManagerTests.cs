@@ -40,7 +40,8 @@ namespace Belrabex.Utilities.Tests
             // An unset key counts false for AsCondition().Explicit() and for Explicit(), but true for Not().
             Assert.Equal(new[] { ">False", ">False", ">True" }, changes);
             board.SetValue(on, true);
-            board.SetValue(off, false);
+            // Explicit() on a key is not negated: a key set true makes it true.
+            board.SetValue(off, true);
             Assert.Equal(new[] { ">False", ">False", ">True", "False>True", "False>True" }, changes);
         }
     }
