@@ -124,6 +124,7 @@ namespace Belrabex.Utilities
 				Logger.Debug("Could not close log files: " + ex);
 			}
 
+			var saved = false;
 			try
 			{
 				using (var zip = new ZipFile())
@@ -136,6 +137,7 @@ namespace Belrabex.Utilities
 					zip.Comment = string.Format("Traces for website in Alveliol");
 					zip.Save(fp);
 				}
+				saved = true;
 			}
 			catch (Exception ex)
 			{
@@ -143,10 +145,11 @@ namespace Belrabex.Utilities
 			}
 			finally
 			{
-				// webtrace.log is deleted whether or not the archive was saved.
+				// webtrace.log is deleted only once the archive was saved.
 				try
 				{
-					File.Delete(Path.Combine(CommonHeimdalData.TraceDirectory, "webtrace.log"));
+					if (saved)
+						File.Delete(Path.Combine(CommonHeimdalData.TraceDirectory, "webtrace.log"));
 				}
 				catch (Exception ex)
 				{

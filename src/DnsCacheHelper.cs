@@ -91,7 +91,7 @@ namespace Belrabex.Utilities
                         RestartDnsCashClient();
                     }
                 }
-                , sw => Log.DebugFormat("Timing of RestartDnsCashClient was {0}, {1}" , didRestart, sw.Elapsed));
+                , sw => Log.DebugFormat("Timing of RestartDnsCashClient was {0}, {1}" , sw.Elapsed, didRestart));
             }
         }
 
@@ -186,7 +186,7 @@ namespace Belrabex.Utilities
 
                         // Reached only when the last status check found Running or StopPending,
                         // and the loop then begins another try.
-                        Log.DebugFormat("unknown status {0}  -try {1}", i, service.Status);
+                        Log.DebugFormat("unknown status {0}  -try {1}", service.Status, i);
 
                     } 
                 }

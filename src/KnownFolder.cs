@@ -24,10 +24,10 @@ namespace Belrabex.Utilities
             if (SHGetKnownFolderPath(knownFolderID, 0, IntPtr.Zero, out pszPath) == 0)
             {
                 path = Marshal.PtrToStringUni(pszPath);
-                // The shell allocates the returned string with the COM task allocator, so it must
-                // be released with FreeCoTaskMem after copying.
-                Marshal.FreeCoTaskMem(pszPath);
             }
+            // The shell allocates the returned string with the COM task allocator, so it must be
+            // released with FreeCoTaskMem after copying, whether or not the call succeeded.
+            Marshal.FreeCoTaskMem(pszPath);
             return path;
         }
 

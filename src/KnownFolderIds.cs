@@ -56,7 +56,7 @@ namespace Belrabex.Utilities
         public static readonly KnownFolderID NetHood          = new KnownFolderID(new Guid("{C5ABBF53-E17F-4121-8900-86626FC2C973}"), "NetHood");
         public static readonly KnownFolderID NetworkFolder    = new KnownFolderID(new Guid("{D20BEEC4-5CA8-4905-AE3B-BF251EA09B53}"), "Network");
         public static readonly KnownFolderID OriginalImages   = new KnownFolderID(new Guid("{2C36C0AA-5812-4b87-BFD0-4CD0DFB19B39}"), "Original Images");
-        public static readonly KnownFolderID PhotoAlbums      = new KnownFolderID(new Guid("{69D2CF90-FC33-4FB7-A9A5-780E52345FFF}"), "Photo Albums");
+        public static readonly KnownFolderID PhotoAlbums      = new KnownFolderID(new Guid("{69D2CF90-FC33-4FB7-9A0C-EBB0F0FCB43C}"), "Photo Albums");
         public static readonly KnownFolderID Pictures         = new KnownFolderID(new Guid("{33E28130-4E1E-4676-835A-98395C3BC3BB}"), "Pictures");
         public static readonly KnownFolderID Playlists        = new KnownFolderID(new Guid("{DE92C1C7-837F-4F69-A3BB-86E631204A23}"), "Playlists");
         public static readonly KnownFolderID PrintersFolder   = new KnownFolderID(new Guid("{76FC4E2D-D6AD-4519-A663-37BD56068185}"), "Printers");

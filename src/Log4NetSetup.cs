@@ -71,10 +71,11 @@ namespace Belrabex.Utilities
 		public static void Setup(string logfilePath, bool includeUserName, bool console = false)
 		{
 			var m = new MachineInfo();
-			// If neither the user name nor the domain name is known, the path is used unchanged.
-			if (String.IsNullOrEmpty(m.UserName) && String.IsNullOrEmpty(m.UserDomainName))
+			// Without includeUserName, or if neither the user name nor the domain name is known, the
+			// path is used unchanged.
+			if (!includeUserName || (String.IsNullOrEmpty(m.UserName) && String.IsNullOrEmpty(m.UserDomainName)))
 			{
-				Setup(logfilePath, false);
+				Setup(logfilePath, console);
 				return;
 			}
 
@@ -91,7 +92,7 @@ namespace Belrabex.Utilities
 				logfilePath += AppendMachineName(m);
 			}
 
-			Setup(logfilePath, false);
+			Setup(logfilePath, console);
 		}
 		
 		public static void Setup(string logfilePath, bool console=false)

@@ -11,7 +11,7 @@ namespace Belrabex.Utilities
         private static byte[] LoadFile(string path)
         {
             byte[] bytes = null;
-            using (FileStream fileStream = new FileStream(path, FileMode.Open))
+            using (FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 using (var reader = new BinaryReader(fileStream))
                 {

@@ -66,8 +66,8 @@ namespace Belrabex.Utilities.DNS
 
             
 			var result = ipList.Aggregate(17, (a, b) => a * 31 + b.GetHashCode());
-			// A null Suffix throws here, and ToString calls this method too.
-			result = result * 31 + this.Suffix.GetHashCode();
+			// A null Suffix, which Equals accepts, hashes as 0.
+			result = result * 31 + (this.Suffix == null ? 0 : this.Suffix.GetHashCode());
 			return result;
 		}
 

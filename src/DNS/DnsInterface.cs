@@ -64,7 +64,7 @@ namespace Belrabex.Utilities.DNS
 			{
 				string[] splitServers = null;
 				if (this.NameServerString.Contains(" "))
-					splitServers = this.NameServerString.Split(' ');
+					splitServers = this.NameServerString.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
 				else if (this.NameServerString.Contains(","))
 					splitServers = this.NameServerString.Split(',');
 				else

@@ -70,7 +70,7 @@ namespace Belrabex.Utilities.Policy
 			using (var stream = new MemoryStream())
 			{
 				serializer.WriteObject(stream, this);
-				return Encoding.Default.GetString(stream.ToArray());
+				return Encoding.UTF8.GetString(stream.ToArray());
 			}
 		}
 

@@ -24,15 +24,15 @@ namespace Belrabex.Utilities.Storage
         /// <returns>True if the DnsBindAddress key is set to the only IP</returns>
         public bool HasSecureDnsEnabled(string id)
         {
-            var result = _registryLocalMachine.UsingWritableSubKey(CommonHeimdalData.SecDNS.InterfacePath,
-                key => key.UsingWritableSubKey<List<IPAddress>>(id, ikey =>
+            var result = _registryLocalMachine.UsingReadableSubkey(CommonHeimdalData.SecDNS.InterfacePath,
+                key => key.UsingReadableSubkey<List<IPAddress>>(id, ikey =>
                 {
                     var x = RegistryFunctions.RegistryObject2NameServerList(ikey.GetValue("DnsBindAddress"));
                     return x;
-                }, null),
+                }, s => new List<IPAddress>()),
                 s => new List<IPAddress>());
-            // A missing Interfaces key yields an empty list, so false. Exactly one bind address
-            // equal to the secure one is required; a second address makes this false.
+            // A missing Interfaces or interface key yields an empty list, so false. Exactly one bind
+            // address equal to the secure one is required; a second address makes this false.
             return result.Count == 1 && result[0].Equals(CommonHeimdalData.SecDNS.BindAddress);
         }
 

@@ -127,7 +127,7 @@ namespace Belrabex.Utilities.Storage
 
         private object _getInternal(Keys key)
         {
-            object value = _registryLocalMachine.UsingWritableSubKey<object>("Configurations",
+            object value = _registryLocalMachine.UsingReadableSubkey<object>("Configurations",
                  useKey => // Using callback to get the value
                  {
                      return useKey.GetValue(((int)key).ToString());

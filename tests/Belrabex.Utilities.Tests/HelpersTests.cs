@@ -24,6 +24,7 @@ namespace Belrabex.Utilities.Tests
                 .Select(f => (KnownFolderID)f.GetValue(null));
             Assert.Equal(fields, KnownFolderIds.GetIDList());
             Assert.Equal(new Guid("{B4BFCC3A-DB2C-424C-B029-7FE99A87C641}"), KnownFolderIds.Desktop.ID);
+            Assert.Equal(new Guid("{69D2CF90-FC33-4FB7-9A0C-EBB0F0FCB43C}"), KnownFolderIds.PhotoAlbums.ID);
         }
 
         [Fact]

@@ -26,6 +26,12 @@ namespace Belrabex.Utilities.Tests
                     Assert.Contains("an info line", main);
                     Assert.DoesNotContain("a debug line", main);
                     Assert.Contains("a debug line", debugging);
+
+                    // Without includeUserName the file name carries no user or domain tag.
+                    Log4NetSetup.Setup("plain.log", false, false);
+                    LogManager.GetLogger(typeof(LoggingTests)).Info("a plain line");
+                    LogManager.GetRepository().ResetConfiguration();
+                    Assert.Contains("a plain line", File.ReadAllText(Path.Combine(CommonHeimdalData.TraceDirectory, "plain.log")));
                 }
                 finally
                 {

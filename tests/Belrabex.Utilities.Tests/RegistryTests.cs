@@ -176,6 +176,15 @@ namespace Belrabex.Utilities.Tests
                 Assert.Equal("two", list.GetValue((Keys)2));
                 Assert.Equal("four", list.GetValue((Keys)4));
                 Assert.Null(list.GetValue((Keys)9));
+
+                // A user who may only read the key still reads the settings and the interfaces.
+                using (var readOnly = Registry.CurrentUser.OpenSubKey(registry.Path))
+                {
+                    Assert.Equal("four", new ConfigurationRegistryStorage(new RegistryWrapper(readOnly)).GetValue((Keys)4));
+                    var readOnlyStorage = new BaseRegistryStorage(new RegistryWrapper(readOnly));
+                    Assert.True(readOnlyStorage.HasSecureDnsEnabled("{nic}"));
+                    Assert.False(readOnlyStorage.HasSecureDnsEnabled("{other}"));
+                }
             }
         }
 
