@@ -128,7 +128,7 @@ namespace Belrabex.Utilities
                             {
                                 servicePackLocal = obj.GetPropertyValue("CSDVersion");
                                 if (servicePackLocal != null && servicePackLocal.ToString() != "")
-                                    theObj.ServicePack = " " + servicePackLocal.ToString();
+                                    theObj.ServicePack = servicePackLocal.ToString();
                                 else
                                 {
                                     // An empty CSDVersion falls back to the environment, which

@@ -76,7 +76,10 @@ namespace Belrabex.Utilities
                     case "HKCU":
                     case "HKEY_CURRENT_USER":
                         string HKUKeyNameToCheck = ResolveRegPathFromHKCUtoHKUFormat(regPath, out masterKey);
-                        masterKey = Registry.Users.OpenSubKey(HKUKeyNameToCheck);
+                        // The resolved path is HKU\{map}\key\value; as for keyName, the key to open
+                        // lies between its hive and the value name.
+                        masterKey = Registry.Users.OpenSubKey(HKUKeyNameToCheck.Substring(HKUKeyNameToCheck.IndexOf("\\") + 1,
+                            HKUKeyNameToCheck.Length - valueName.Length - HKUKeyNameToCheck.IndexOf("\\") - 2));
                         break;
                     case "HKCR":
                     case "HKEY_CLASSES_ROOT":
@@ -132,6 +135,7 @@ namespace Belrabex.Utilities
                         }
                     }
 
+                    masterKey.Close();
                 }
                 else
                 {
@@ -297,6 +301,8 @@ namespace Belrabex.Utilities
                             RegistryKey newKey = key.OpenSubKey(subKeyName);
                             if ((newKey != null) && (regValueToMatch.Length > 0))
                                 match = MatchRegexRegistry(newKey, regValueToMatch, regValueActual, ref namedMatches, ref matchLocation);
+                            if (newKey != null)
+                                newKey.Close();
 
                             // The first subkey whose subtree matches ends the search; otherwise
                             // the next matching subkey is tried.
@@ -388,6 +394,9 @@ namespace Belrabex.Utilities
                     {
                         regSearchData = Regex.Match(actualValue, searchKey, RegexOptions.IgnoreCase).Groups[0].ToString();
                         regValueActual = actualValue;
+                        // The tag and the text found, which the comparison below requires.
+                        regValueData = matchedData;
+                        restOfRegValueToMatch = regSearchData;
                     }
 
                     // Cut both strings at their first NUL so that a terminator carried in registry
@@ -427,6 +436,7 @@ namespace Belrabex.Utilities
                 {
                     result = true;
                 }
+                registryKey.Close();
             }
             return result;
         }
@@ -511,6 +521,10 @@ namespace Belrabex.Utilities
                 catch (Exception)
                 {
                     log.Debug("Unable to remove value from registry");
+                }
+                finally
+                {
+                    installawareKey.Close();
                 }
             }
 

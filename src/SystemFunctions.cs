@@ -383,6 +383,10 @@ namespace Belrabex.Utilities
                 //  else it was not running or stop pending etc.
             }
             catch { }
+            finally
+            {
+                controller.Dispose();
+            }
             return operationSucess;
         }
         public static bool StartService(String serviceName)
@@ -403,6 +407,10 @@ namespace Belrabex.Utilities
                 // else it was already running
             }
             catch { }
+            finally
+            {
+                controller.Dispose();
+            }
             return operationSucess;
         }
 
@@ -850,6 +858,7 @@ namespace Belrabex.Utilities
                     security.AddAccessRule(myRule);
                     mut.SetAccessControl(security);
                     //Reopen..
+                    mut.Dispose();
                     mut = Mutex.OpenExisting(mutexName);
                     result = true;
                     location = "Mutex name: " + mutexName;
@@ -866,6 +875,8 @@ namespace Belrabex.Utilities
                     location = "It exists with wrong permissions. Mutex name: " + mutexName;
                 }
             }
+            if (mut != null)
+                mut.Dispose();
             return result;
         }
 
@@ -955,7 +966,7 @@ namespace Belrabex.Utilities
 
             // An empty or null service pack gives "0", and an unrecognised value gives an empty
             // string.
-            if (servicePack != null && servicePack != String.Empty && servicePack != "Service Pack 3")
+            if (servicePack != null && servicePack != String.Empty)
             {
                 if (servicePack.CompareTo("Service Pack 1") == 0)
                 {

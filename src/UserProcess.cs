@@ -61,7 +61,7 @@ namespace Belrabex.Utilities
         static extern bool DestroyEnvironmentBlock(IntPtr lpEnvironment);
 
         [DllImport("kernel32.dll", SetLastError = true)]
-        static extern bool CloseHandle(IntPtr hSnapshot);
+        internal static extern bool CloseHandle(IntPtr hSnapshot);
 
         [DllImport("wtsapi32.dll", CharSet = CharSet.Auto, SetLastError = true)]
         static extern bool WTSQueryUserToken(int sessionId, ref IntPtr phToken);
@@ -80,7 +80,8 @@ namespace Belrabex.Utilities
         /// <summary>
         /// With a null application name, the first token of appCmdLine is the program, so paths
         /// with spaces must be quoted. A null current directory makes the child use this process's.
-        /// No handles are inherited. A failure is only logged at Debug and returns false.
+        /// No handles are inherited, and the new process and thread handles are closed. A failure is
+        /// only logged at Debug and returns false.
         /// </summary>
         private static bool LaunchProcess(string appCmdLine, IntPtr hUserToken, IntPtr lpEvironment)
         {
@@ -110,6 +111,11 @@ namespace Belrabex.Utilities
                 int error = Marshal.GetLastWin32Error();
                 string message = String.Format("CreateProcessAsUser Error: {0}", error);
 				Log.DebugFormat(message);
+            }
+            else
+            {
+                CloseHandle(pi.hProcess);
+                CloseHandle(pi.hThread);
             }
 
             return result;
@@ -169,6 +175,7 @@ namespace Belrabex.Utilities
                     (int)SECURITY_IMPERSONATION_LEVEL.SecurityIdentification,
                     (int)TOKEN_TYPE.TokenPrimary,
                     ref primaryToken);
+                CloseHandle(currentToken);
             }
 
             if (retVal)
@@ -251,6 +258,8 @@ namespace Belrabex.Utilities
                 {
                     WindowsIdentity windowsIdentity = new WindowsIdentity(hUserToken);
                     username = windowsIdentity.Name;
+                    windowsIdentity.Dispose();
+                    UserProcess.CloseHandle(hUserToken);
                 }
 
                 return username;
@@ -274,6 +283,8 @@ namespace Belrabex.Utilities
                     // S-1-5-21-a-b-c-1001 gives S-1-5-21-a-b-c. AccountDomainSid is null for SIDs
                     // that are not account SIDs.
                     strSid = windowsIdentity.User.AccountDomainSid.ToString();
+                    windowsIdentity.Dispose();
+                    UserProcess.CloseHandle(hUserToken);
                 }
 
                 return strSid;
@@ -295,6 +306,8 @@ namespace Belrabex.Utilities
                     WindowsIdentity windowsIdentity = new WindowsIdentity(hUserToken);
                     // The full SID string names the user's hive under HKEY_USERS.
                     strSid = windowsIdentity.User.ToString();
+                    windowsIdentity.Dispose();
+                    UserProcess.CloseHandle(hUserToken);
                 }
 
                 return strSid;
@@ -318,6 +331,8 @@ namespace Belrabex.Utilities
                     // The check uses the session token as it is. Under UAC, a filtered token of an
                     // administrator does not report the Administrator role.
                     bResult = principal.IsInRole(WindowsBuiltInRole.Administrator);
+                    windowsIdentity.Dispose();
+                    UserProcess.CloseHandle(hUserToken);
                 }
 
                 return bResult;
@@ -342,6 +357,8 @@ namespace Belrabex.Utilities
                     credential = CredentialCache.DefaultNetworkCredentials;
 
                     context.Undo();
+                    windowsIdentity.Dispose();
+                    UserProcess.CloseHandle(hUserToken);
                 }
 
                 return credential;
@@ -363,6 +380,8 @@ namespace Belrabex.Utilities
                     proxy = WebRequest.DefaultWebProxy;
 
                     context.Undo();
+                    windowsIdentity.Dispose();
+                    UserProcess.CloseHandle(hUserToken);
                 }
 
                 return proxy;

@@ -116,6 +116,10 @@ namespace Belrabex.Utilities.Tests
                 Assert.Equal("Version7", named["Value"]);
                 Assert.EndsWith(@"Apps\Viewer12", location, StringComparison.OrdinalIgnoreCase);
 
+                var dataTag = RegexTags.NamedRegexData_OpenTag + "Release" + RegexTags.NamedRegexData_CloseTag;
+                Assert.True(Check(path + valueTag, dataTag + @"^7\.", out named, out location));
+                Assert.False(Check(path + valueTag, dataTag + @"^8\.", out named, out location));
+
                 Assert.True(Check(path + "Version7", "7.0", out named, out location));
                 Assert.False(Check(path + "Version7", "8.0", out named, out location));
                 var noMatch = RegexTags.NamedRegexRegistryData_OpenTag + "Product" + RegexTags.NamedRegexRegistryData_CloseTag + "^Player[0-9]+$";
