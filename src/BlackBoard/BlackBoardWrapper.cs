@@ -200,7 +200,7 @@ namespace Belrabex.Utilities.BlackBoard
             {
                 // The inner dictionary is copied as well, because it is modified in the loop
                 // below.
-                var l = (from kv1 in kv.GuidDict select new {IdToken = kv1.Key, Action = kv1.Value}).ToList();
+                var l = (from kv1 in kv.GuidDict select new {IdToken = kv1.Key}).ToList();
 
                 // The stored callbacks wrap the caller's action, so the action kept for each id is
                 // compared; delegate equality requires the same target and method.
