@@ -119,14 +119,14 @@ namespace Belrabex.Utilities
 
 		public static HttpWebRequest ToWebReq(this string url, string userAgent=null)
 		{
-			HttpWebRequest vr = (HttpWebRequest)WebRequest.Create(url);
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 			if (String.IsNullOrEmpty(userAgent))				// then use default
 			{
-				vr.UserAgent = "AlvelioService-" + AgentInfo.FileVersion + "-" + Extensions.OsInfo.Value;
+				request.UserAgent = "AlvelioService-" + AgentInfo.FileVersion + "-" + Extensions.OsInfo.Value;
 			}
 			else
 			{
-				vr.UserAgent = userAgent;
+				request.UserAgent = userAgent;
 			}
 
 			// Any DNS lookup runs on a separate task, so the request is returned without waiting
@@ -135,11 +135,11 @@ namespace Belrabex.Utilities
 			DebugFlagsCtrl.AssumeSet(CommonHeimdalData.Registry.DumpUrlsDebugFlag, // Primitive profiling/tracing
 				() => log.DebugFormat(@"Sending {0} -> {1}, Web proxy {2}",
 					url,
-					vr.UserAgent,
-					vr.Proxy.GetProxy(new Uri(@"http://" + CommonHeimdalData.SecDNS.TestDnsHostname))
+					request.UserAgent,
+					request.Proxy.GetProxy(new Uri(@"http://" + CommonHeimdalData.SecDNS.TestDnsHostname))
 				));
 
-			return vr;
+			return request;
 		}
 
 		public static string ToString(this List<IPAddress> l, string delim)

@@ -5,21 +5,21 @@ namespace Belrabex.Utilities
     /// </summary>
     public class StaticBloomFilter : IBloomFilter<string>
     {
-        readonly bool _value1;
+        readonly bool _value;
 
         public StaticBloomFilter(bool value)
         {
-            _value1 = value;
+            _value = value;
         }
 
         public bool Test(string val)
         {
-            return _value1;
+            return _value;
         }
 
         public override string ToString()
         {
-            return string.Format("StaticBloomFilter: {0}", _value1);
+            return string.Format("StaticBloomFilter: {0}", _value);
         }
     }
 }

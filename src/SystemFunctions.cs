@@ -347,11 +347,11 @@ namespace Belrabex.Utilities
         /// <param name="timeOut">Time out.</param>
         public static void RestartPC(int timeOut)
         {
-            var LOS = SystemFunctions.GetOSName();
+            var osName = SystemFunctions.GetOSName();
 
             ProcessStartInfo processInfo = new ProcessStartInfo("shutdown.exe");
 
-            bool runningVistaWin7 = LOS.ToLower().Equals("windows vista") || LOS.ToLower().Equals("windows 7");
+            bool runningVistaWin7 = osName.ToLower().Equals("windows vista") || osName.ToLower().Equals("windows 7");
 
             // Go with forced restart.
 

@@ -200,17 +200,17 @@ namespace Belrabex.Utilities.BlackBoard
             {
                 // The inner dictionary is copied as well, because it is modified in the loop
                 // below.
-                var l = (from kv1 in kv.GuidDict select new {IdToken = kv1.Key}).ToList();
+                var ids = (from idAndCallback in kv.GuidDict select new {IdToken = idAndCallback.Key}).ToList();
 
                 // The stored callbacks wrap the caller's action, so the action kept for each id is
                 // compared; delegate equality requires the same target and method.
-                foreach (var kv2 in l.Where(guidKv => _subscribedActions[guidKv.IdToken].Equals(action)))
+                foreach (var id in ids.Where(guidKv => _subscribedActions[guidKv.IdToken].Equals(action)))
                 {
                     // The local entry is removed before telling the service. The key's outer entry
                     // stays even when it becomes empty.
-                    _keySubscriptions[kv.Key].Remove(kv2.IdToken);
-                    _subscribedActions.Remove(kv2.IdToken);
-                    ServiceClient.Unsubscribe(kv2.IdToken);
+                    _keySubscriptions[kv.Key].Remove(id.IdToken);
+                    _subscribedActions.Remove(id.IdToken);
+                    ServiceClient.Unsubscribe(id.IdToken);
                 }
             }
         }

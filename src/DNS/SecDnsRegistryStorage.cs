@@ -11,7 +11,7 @@ namespace Belrabex.Utilities.DNS
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof (SecdnsRegistryStorage));
         private DnsClientInfoBase _cachedDnsClientInfo;
         private DateTime _cachedLastUpdated;
-        private DateTime _lastCeched;
+        private DateTime _lastCached;
         private readonly TimeSpan _maxCache;
         /// <summary>
         /// maxCache sets how long one successful registry read is reused.
@@ -40,9 +40,9 @@ namespace Belrabex.Utilities.DNS
 
         private void UpdateCache()
         {
-            // _lastCeched starts at DateTime.MinValue, so the first call always reads. With
+            // _lastCached starts at DateTime.MinValue, so the first call always reads. With
             // maxCache of 30 s, a read at time t serves calls until t + 30 s.
-            if (_lastCeched.Add(_maxCache) > DateTime.UtcNow)
+            if (_lastCached.Add(_maxCache) > DateTime.UtcNow)
                 return;
 
             _registryLocalMachine.UsingReadableSubkey(SecdnsInteraction.RegKeyPath + "\\" + SecdnsInteraction.ConstKeyDnsApiCache.ToString(),
@@ -72,7 +72,7 @@ namespace Belrabex.Utilities.DNS
                 });
             // Set only after a full read; any exception propagates to the caller and leaves the
             // timestamp unchanged, so the next call reads again.
-            _lastCeched = DateTime.UtcNow;
+            _lastCached = DateTime.UtcNow;
         }
 
         /// <summary>

@@ -80,31 +80,31 @@ namespace Belrabex.Utilities.LISPASTInterpreter
 
     class OpConst : Op
     {
-        object v;
+        object value;
 
-        public OpConst(object v)
+        public OpConst(object value)
         {
-            this.v = v;
+            this.value = value;
         }
 
         public override object Execute(Context context)
         {
-            return v;
+            return value;
         }
     }
 
     class LookOp : Op
     {
-        string s;
+        string name;
 
-        public LookOp(string s)
+        public LookOp(string name)
         {
-            this.s = s;
+            this.name = name;
         }
 
         public override object Execute(Context context)
         {
-            return context.Get(s);
+            return context.Get(name);
         }
     }
 }

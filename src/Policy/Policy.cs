@@ -37,18 +37,18 @@ namespace Belrabex.Utilities.Policy
             dynamic deserialized = serializer.Deserialize<object>(Encoding.UTF8.GetString(policy));
             // A document without a "policies" key throws here, before the typed read.
             dynamic ps = deserialized["policies"];
-            var op = new DataContractJsonSerializer(typeof(Policy));
-		    var mem_stream = new MemoryStream(policy);
-		    var result = op.ReadObject(mem_stream) as Policy;
+            var jsonSerializer = new DataContractJsonSerializer(typeof(Policy));
+		    var stream = new MemoryStream(policy);
+		    var result = jsonSerializer.ReadObject(stream) as Policy;
 		    
             if (result != null)
             {
 		        // Filters are paired with policies by array index, so both parses must keep the
 		        // same order.
-		        foreach (var p in result.Policies.Select((item, index) => new { O = item, I = index }))
+		        foreach (var p in result.Policies.Select((item, index) => new { Item = item, Index = index }))
 		        {
-                    var pol = p.O;
-                    pol.Filters = ps[p.I]["filter"];
+                    var pol = p.Item;
+                    pol.Filters = ps[p.Index]["filter"];
 		        }
 			    Log.DebugFormat("Parsed policy with {0} settings. Raw policy settings: {1}", result.Policies.Count,  string.Join(", ", result.Policies.Select(p => p.Name)));
 				// Added last, so Apply reaches it only after every configured policy's filter has

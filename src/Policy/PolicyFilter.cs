@@ -14,7 +14,7 @@ namespace Belrabex.Utilities.Policy
     public class PolicyFilter
     {
         [DataMember(Name = "op", IsRequired = true)]
-        private string _matchType;
+        private string _matchOperator;
 
         [DataMember(Name = "lval", IsRequired = true)]
         private string _matchField;
@@ -37,10 +37,10 @@ namespace Belrabex.Utilities.Policy
         public PolicyMatchOperator MatchOperator
         {
             [MethodImpl(MethodImplOptions.NoInlining)] 
-            get { return _matchType.ToEnum<PolicyMatchOperator>(); }
+            get { return _matchOperator.ToEnum<PolicyMatchOperator>(); }
             
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { _matchType = value.ToString(); }
+            set { _matchOperator = value.ToString(); }
         }
 
         public PolicyMatchType MatchType

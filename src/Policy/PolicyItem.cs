@@ -116,9 +116,9 @@ namespace Belrabex.Utilities.Policy
 		private static void ApplySetting(Type generic, IPolicy p, PolicySettingsItem s, Type settingType, Type valueType) {
 			// A null value changes only writability and leaves the current value in place.
 			if (s.Value != null) {
-				var toOfType = valueType.MakeGenericType(settingType);
-				var to = toOfType.GetMethod("Convert");
-				var policySetting = to.Invoke(p, new[] {s.Value});
+				var settingInterface = valueType.MakeGenericType(settingType);
+				var convert = settingInterface.GetMethod("Convert");
+				var policySetting = convert.Invoke(p, new[] {s.Value});
 
 				generic.GetMethod("SetPolicyValue").Invoke(p, new[] {policySetting});
 			}

@@ -80,22 +80,22 @@ namespace Belrabex.Utilities.State
         public void AddState(List<BBKeyCondition> conditions, Action<bool?, bool> action)
         {
             List<Func<bool>> funcs = new List<Func<bool>>();
-            foreach (var cond1 in conditions)
+            foreach (var condition in conditions)
             {
                 Func<bool> lookupFunction;
-                if (cond1.ExplicitlyDefined)
+                if (condition.ExplicitlyDefined)
                 {
                     lookupFunction = () =>
                         {
-                            var resultMaybe = this.GetValueMaybe(cond1.Key.ToString());
-                            return !resultMaybe.HasValue ? cond1.Not : resultMaybe.Value;
+                            var resultMaybe = this.GetValueMaybe(condition.Key.ToString());
+                            return !resultMaybe.HasValue ? condition.Not : resultMaybe.Value;
                         };
                 }
                 else
                 {
-                    lookupFunction = () => this.GetValue(cond1.Key.ToString());
+                    lookupFunction = () => this.GetValue(condition.Key.ToString());
                 }
-                funcs.Add(() => cond1.Not ? !lookupFunction() : lookupFunction());
+                funcs.Add(() => condition.Not ? !lookupFunction() : lookupFunction());
             }
 
             stateCheckMap.Add(new StateEntry(funcs, action));
@@ -122,9 +122,9 @@ namespace Belrabex.Utilities.State
 
         public void AddStateAndWireSubscription(IBlackBoard blackBoard, List<BBKeyCondition> conditions, Action<bool?, bool> action)
         {
-            foreach (var condition1 in conditions)
+            foreach (var condition in conditions)
             {
-                blackBoard.Subscribe<bool>(condition1.Key, (ct, old, value) => this.UpdateValue(condition1.Key.ToString(), value));
+                blackBoard.Subscribe<bool>(condition.Key, (ct, old, value) => this.UpdateValue(condition.Key.ToString(), value));
             }
             AddState(conditions, action);
         }
