@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading;
 using Ionic.Zip;
-using IOStuff = System.IO;
 using log4net;
 using System.Diagnostics;
 using System.IO.Compression;

@@ -154,7 +154,6 @@ namespace Belrabex.Utilities
 
 		public static string ToString(this IPAddressCollection l, string delim)
 		{
-			l.ToList().ToString(", ");
 			return String.Join(delim, l);
 		}
 

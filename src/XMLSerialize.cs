@@ -22,7 +22,7 @@ namespace Belrabex.Utilities
         {
             MemoryStream stream = new MemoryStream();
             // Uses the runtime type, so a null argument throws here.
-            new XmlSerializer(objectToSerialize.GetType()).Serialize((Stream) stream, objectToSerialize);
+            new XmlSerializer(objectToSerialize.GetType()).Serialize(stream, objectToSerialize);
             UTF8Encoding encoding = new UTF8Encoding();
             return encoding.GetString(stream.ToArray());
         }

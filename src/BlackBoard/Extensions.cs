@@ -35,8 +35,7 @@ namespace Belrabex.Utilities.BlackBoard
         public static BBKeyCondition Explicit(this BBKey key)
         {
             // Sets only the explicit flag, as Explicit on a condition does.
-            var anExplicitFlag = true;
-            return new BBKeyCondition(key, false, anExplicitFlag);
+            return new BBKeyCondition(key, false, true);
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace Belrabex.Utilities.DNS
             if (_lastCached.Add(_maxCache) > DateTime.UtcNow)
                 return;
 
-            _registryLocalMachine.UsingReadableSubkey(SecdnsInteraction.RegKeyPath + "\\" + SecdnsInteraction.ConstKeyDnsApiCache.ToString(),
+            _registryLocalMachine.UsingReadableSubkey(SecdnsInteraction.RegKeyPath + "\\" + SecdnsInteraction.ConstKeyDnsApiCache,
                 key =>
                 {
                     var namesField = key.GetValue(CommonHeimdalData.SecDNS.NameServersField);
@@ -82,7 +82,7 @@ namespace Belrabex.Utilities.DNS
         {
             // Unlike DnsClientInfo this is not cached, and a missing key or value returns null
             // rather than throwing.
-            return _registryLocalMachine.UsingReadableSubkey(SecdnsInteraction.RegKeyPath + "\\" + SecdnsInteraction.ConstKeyDnsApiCache.ToString(),
+            return _registryLocalMachine.UsingReadableSubkey(SecdnsInteraction.RegKeyPath + "\\" + SecdnsInteraction.ConstKeyDnsApiCache,
                 key =>
                 {
                     return key.UsingReadableSubkey(id,

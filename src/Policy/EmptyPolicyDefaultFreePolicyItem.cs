@@ -23,8 +23,7 @@ namespace Belrabex.Utilities.Policy
 
 		private static PolicySettingsItem CreateSetting(string name, object value, bool writable)
 		{
-			var pSettingsItem = new PolicySettingsItem() {Name = name, Value = value, Writable = writable};
-			return pSettingsItem;
+			return new PolicySettingsItem() {Name = name, Value = value, Writable = writable};
 		}
 
 		protected override bool FiltersMatch(IEnumerable<string> membergroups) {

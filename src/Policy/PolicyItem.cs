@@ -109,8 +109,7 @@ namespace Belrabex.Utilities.Policy
 			const System.Reflection.BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
 
 			var fi = p.GetType().GetField(field, flags);
-			var defVal = fi.GetValue(p);
-			return defVal;
+			return fi.GetValue(p);
 		}
 
 		private static void ApplySetting(Type generic, IPolicy p, PolicySettingsItem s, Type settingType, Type valueType) {

@@ -40,7 +40,6 @@ namespace Belrabex.Utilities.Policy
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static IPolicySetting<T> New(StringKey keys, T policynotdefined, IBlackBoard blackBoard, List<Func<T, bool>> constraints = null)
         {
-            var bb = blackBoard;
             // Reference and value types get separate concrete classes. Each must have a
             // constructor with exactly these four parameter types, or GetConstructor returns null.
             var baseType = typeof(T).IsClass ? typeof(ReferenceTypePolicySetting<>) : typeof(ValueTypePolicySetting<>);
@@ -48,7 +47,7 @@ namespace Belrabex.Utilities.Policy
             Type classType = baseType.MakeGenericType(typeof(T));
 
             var constructor = classType.GetConstructor(new[] { typeof(StringKey), typeof(T), typeof(IBlackBoard), typeof(List<Func<T, bool>>)});
-            return (IPolicySetting<T>)constructor.Invoke(new object[] { keys, policynotdefined, bb, constraints });
+            return (IPolicySetting<T>)constructor.Invoke(new object[] { keys, policynotdefined, blackBoard, constraints });
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -17,8 +17,6 @@ namespace Belrabex.Utilities.Policy
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PolicyWrapper(IBlackBoard blackBoard = null)
         {
-            _settings = new Dictionary<string, IPolicy>();
-
             _blackBoard = blackBoard ?? BlackBoard.BlackBoard.Instance;
             _settings = PolicyKeys.GetSettings(_blackBoard);
         }

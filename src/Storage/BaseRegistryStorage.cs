@@ -26,10 +26,8 @@ namespace Belrabex.Utilities.Storage
         {
             var result = _registryLocalMachine.UsingReadableSubkey(CommonHeimdalData.SecDNS.InterfacePath,
                 key => key.UsingReadableSubkey<List<IPAddress>>(id, ikey =>
-                {
-                    var x = RegistryFunctions.RegistryObject2NameServerList(ikey.GetValue("DnsBindAddress"));
-                    return x;
-                }, s => new List<IPAddress>()),
+                    RegistryFunctions.RegistryObject2NameServerList(ikey.GetValue("DnsBindAddress")),
+                    s => new List<IPAddress>()),
                 s => new List<IPAddress>());
             // A missing Interfaces or interface key yields an empty list, so false. Exactly one bind
             // address equal to the secure one is required; a second address makes this false.

@@ -83,7 +83,7 @@ namespace Belrabex.Utilities.Storage
                     {
                         foreach (var setting in configDictionary)
                         {
-                            rkey.SetValue(((int)setting.Key).ToString(), (object)setting.Value);
+                            rkey.SetValue(((int)setting.Key).ToString(), setting.Value);
                         }
                     });
             }
@@ -127,7 +127,7 @@ namespace Belrabex.Utilities.Storage
 
         private object _getInternal(Keys key)
         {
-            object value = _registryLocalMachine.UsingReadableSubkey<object>("Configurations",
+            return _registryLocalMachine.UsingReadableSubkey<object>("Configurations",
                  useKey => // Using callback to get the value
                  {
                      return useKey.GetValue(((int)key).ToString());
@@ -137,7 +137,6 @@ namespace Belrabex.Utilities.Storage
                      ConfigurationRegistryStorage.log.WarnFormat("The key {0} wasn't found, creating new default value [{1}] ", key, useKey);
                      throw new ArgumentNullException(key.ToString() + " was empty string, tried creating with " + useKey);
                  });
-            return value;
         }
     }
 }
