@@ -32,11 +32,9 @@ namespace Belrabex.Utilities
 			input.Flush();
 			input.Position = 0;
 
-			var GZip = new GZipStream(input, CompressionMode.Decompress);
+			var gzip = new GZipStream(input, CompressionMode.Decompress);
 
-			MemoryStream output;
-
-			output = new MemoryStream();
+			var output = new MemoryStream();
 			output.Position = 0;
 
 			const int size = 100;
@@ -45,7 +43,7 @@ namespace Belrabex.Utilities
 			// Reads 100-byte chunks until Read returns 0, which marks the end of the GZip stream.
 			while (true)
 			{
-				n = GZip.Read(buffer, 0, size);
+				n = gzip.Read(buffer, 0, size);
 
 				if (n > 0)
 				{
@@ -57,7 +55,7 @@ namespace Belrabex.Utilities
 					break;
 				}
 			}
-			GZip.Close();
+			gzip.Close();
 			input.Close();
 
 			nrDecompressByte = data.Length;

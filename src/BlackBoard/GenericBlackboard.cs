@@ -118,7 +118,7 @@ namespace Belrabex.Utilities.BlackBoard
         {
             this.EnsureKey(a);
             List<BlackboardSubscriptionChanged<T>> subList = this.subscribers[a];
-            return subList.Select(s => s).ToList(); // created a copy so delegates can unsubscribe
+            return subList.ToList(); // created a copy so delegates can unsubscribe
         }
 
         public void SetValue(BBKey key, T value)
@@ -240,7 +240,7 @@ namespace Belrabex.Utilities.BlackBoard
             {
                 this.EnsureKey(a);
                 List<BlackboardSubscriptionChanged<T>> subList = this.subscribers[a];
-                subs = subList.Select(s => s).ToList(); // created a copy so delegates can unsubscribe
+                subs = subList.ToList(); // created a copy so delegates can unsubscribe
             }
 
             this.InvokeSub(a, t, old, value, subs);

@@ -44,13 +44,13 @@ namespace Belrabex.Utilities.DNS
 				var iface = (DnsClientInfoBase) obj;
                 // Both lists are compared as sorted copies ordered by their text form. Server
                 // order does not matter, but duplicates do, and the stored lists stay unsorted.
-                var dnsComparision = iface.DNSServers.Select(a => a).ToList();
-                dnsComparision.Sort((a, b) => a.ToString().CompareTo(b.ToString()));
+                var dnsComparison = iface.DNSServers.ToList();
+                dnsComparison.Sort((a, b) => a.ToString().CompareTo(b.ToString()));
 
-                var ipComparison = this.DNSServers.Select(a => a).ToList();
+                var ipComparison = this.DNSServers.ToList();
                 ipComparison.Sort((a, b) => a.ToString().CompareTo(b.ToString()));
 
-                return dnsComparision.SequenceEqual(ipComparison) &&iface.Suffix == this.Suffix;
+                return dnsComparison.SequenceEqual(ipComparison) &&iface.Suffix == this.Suffix;
 			}
 
 			return false;
@@ -60,7 +60,7 @@ namespace Belrabex.Utilities.DNS
 		public override int GetHashCode()
 		{
 			
-			var ipList = this.DNSServers.Select(a => a).ToList();
+			var ipList = this.DNSServers.ToList();
 			// This uses the same text ordering as Equals, so equal objects hash alike.
 			ipList.Sort((a, b) => a.ToString().CompareTo(b.ToString()));
 

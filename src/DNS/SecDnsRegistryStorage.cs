@@ -49,20 +49,20 @@ namespace Belrabex.Utilities.DNS
                 key =>
                 {
                     var namesField = key.GetValue(CommonHeimdalData.SecDNS.NameServersField);
-                    var sufield = key.GetValue(CommonHeimdalData.SecDNS.SuffixField);
+                    var suffixField = key.GetValue(CommonHeimdalData.SecDNS.SuffixField);
                     var lastUpdated = key.GetValue(CommonHeimdalData.SecDNS.LastUpdatedField);
                     // Nameservers must be non-empty, but an empty suffix is accepted.
                     if (namesField == null || string.IsNullOrEmpty(namesField.ToString()))
                         throw new NoSecdnsInfoFromService(CommonHeimdalData.SecDNS.NameServersField);
 
-                    if (sufield == null)
+                    if (suffixField == null)
                         throw new NoSecdnsInfoFromService(CommonHeimdalData.SecDNS.SuffixField);
 
                     if (lastUpdated == null)
                         throw new NoSecdnsInfoFromService(CommonHeimdalData.SecDNS.LastUpdatedField);
 
                     _cachedLastUpdated = DateTime.Parse(lastUpdated.ToString());
-                    _cachedDnsClientInfo = new DnsClientInfoBase(namesField.ToString().Split(',').Select(IPAddress.Parse).ToList(), sufield.ToString(), CommonHeimdalData.SecDNS.SecdnsLookupTimeOut);
+                    _cachedDnsClientInfo = new DnsClientInfoBase(namesField.ToString().Split(',').Select(IPAddress.Parse).ToList(), suffixField.ToString(), CommonHeimdalData.SecDNS.SecdnsLookupTimeOut);
 
                 },
                 s =>
