@@ -200,17 +200,17 @@ namespace Belrabex.Utilities.BlackBoard
             {
                 // The inner dictionary is copied as well, because it is modified in the loop
                 // below.
-                var ids = (from idAndCallback in kv.GuidDict select new {IdToken = idAndCallback.Key}).ToList();
+                var ids = kv.GuidDict.Keys.ToList();
 
                 // The stored callbacks wrap the caller's action, so the action kept for each id is
                 // compared; delegate equality requires the same target and method.
-                foreach (var id in ids.Where(guidKv => _subscribedActions[guidKv.IdToken].Equals(action)))
+                foreach (var id in ids.Where(candidate => _subscribedActions[candidate].Equals(action)))
                 {
                     // The local entry is removed before telling the service. The key's outer entry
                     // stays even when it becomes empty.
-                    _keySubscriptions[kv.Key].Remove(id.IdToken);
-                    _subscribedActions.Remove(id.IdToken);
-                    ServiceClient.Unsubscribe(id.IdToken);
+                    _keySubscriptions[kv.Key].Remove(id);
+                    _subscribedActions.Remove(id);
+                    ServiceClient.Unsubscribe(id);
                 }
             }
         }
